@@ -10,7 +10,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
     #line 1 "D:\Project\Titan v2\Titan\titan-web\Views\_ViewImports.cshtml"
-    using Titan;
 
     #line default
     #line hidden

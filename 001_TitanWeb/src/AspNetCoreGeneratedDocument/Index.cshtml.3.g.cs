@@ -11,19 +11,19 @@ namespace AspNetCoreGeneratedDocument
     using global::Microsoft.AspNetCore.Mvc.Rendering;
     using global::Microsoft.AspNetCore.Mvc.ViewFeatures;
     #nullable restore
-using titan_web;
+using Titan_Web;
 
 #line default
 #line hidden
     #nullable disable
     #nullable restore
-using titan_web.Controllers;
+using Titan_Web.Controllers;
 
 #line default
 #line hidden
     #nullable disable
     #nullable restore
-using Titan_Core.Enums;
+using Titan_Core.Models.Enums;
 
 #line default
 #line hidden
@@ -41,7 +41,6 @@ using Titan_Core.Models.ViewModels;
 #line hidden
     #nullable disable
     #nullable restore
-using Titan_Core.Models.Validations;
 
 #line default
 #line hidden

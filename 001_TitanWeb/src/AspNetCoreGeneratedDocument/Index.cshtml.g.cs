@@ -11,7 +11,7 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.Rendering;
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
     #line 1 "D:\Github\TiTAN-v3\titan_web\Views\_ViewImports.cshtml"
-using titan_web;
+using Titan_Web;
 
     #line default
 #line hidden

@@ -55,7 +55,6 @@ using Titan_Core.Models.Dto;
 #nullable disable
 #nullable restore
 #line 8 "D:\DRAVEVIO\Titan_Demo\titan-web\src\Views\_ViewImports.cshtml"
-using Titan_Core.Models.Service;
 
 #line default
 #line hidden

@@ -8,7 +8,7 @@ namespace Titan_Core.Helpers
 {
     public static class ApolloHelper
     {
-        private static readonly string APOLLO_API_ENDPOINT = "https://apollo.example";
+        private static readonly string APOLLO_API_ENDPOINT = Environment.GetEnvironmentVariable("APOLLO_API_ENDPOINT") ?? "https://apollo.example";
         private static readonly string APOLLO_API_ENDPOINT_SECRET_KEY = "SECRET_KEY_PLACEHOLDER";
 
         public static async Task<Tuple<bool, int, string>> RegisterUser(

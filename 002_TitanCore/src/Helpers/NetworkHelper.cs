@@ -23,10 +23,11 @@ namespace Titan_Core.Helpers
                 // Check if the interface has an IPv4 address
                 foreach (UnicastIPAddressInformation address in ipProperties.UnicastAddresses)
                 {
-                    // Ensure the address is IPv4 and not DHCP-based (static IP)
+                    // Ensure the address is IPv4 and not DHCP-based (static IP); the origin can
+                    // only be read on Windows, so elsewhere any IPv4 address of an up interface counts
                     if (address.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork &&
-                        address.PrefixOrigin == PrefixOrigin.Manual &&
-                        address.SuffixOrigin == SuffixOrigin.Manual)
+                        (!OperatingSystem.IsWindows() || address.PrefixOrigin == PrefixOrigin.Manual &&
+                        address.SuffixOrigin == SuffixOrigin.Manual))
                     {
                         return address.Address?.ToString();
                     }

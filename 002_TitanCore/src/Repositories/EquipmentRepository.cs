@@ -8,7 +8,7 @@ using Titan_Core.Models.Enums;
 using Titan_Core.Models.Master;
 using Titan_Core.Models.Property;
 using Titan_Core.TitanSKU;
-using static Titan_Core.Helpers.TitanDiscoveryHelper;
+using static Titan_Core.Repositories.TitanDiscoveryHelper;
 
 namespace Titan_Core.Repositories
 {

@@ -31,7 +31,7 @@ namespace Titan_Core.Services {
                 Port = settings.MQTT_BROKER_PORT;
 
                 // Create and configure the server
-                var mqttFactory = new MqttFactory();
+                var mqttFactory = new MqttServerFactory();
                 var mqttServerOptions = new MqttServerOptionsBuilder()
                     .WithDefaultEndpoint()
                     .WithDefaultEndpointPort(Port)
@@ -119,7 +119,7 @@ namespace Titan_Core.Services {
             
             lock (_statistics) {
                 _statistics.MessagesProcessed++;
-                _statistics.BytesReceived += args.ApplicationMessage.PayloadSegment.Count;
+                _statistics.BytesReceived += args.ApplicationMessage.Payload.Length;
             }
 
             // Log publish message at debug level

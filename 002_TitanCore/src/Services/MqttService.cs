@@ -1,8 +1,7 @@
 using Microsoft.Extensions.Hosting;
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Extensions.ManagedClient;
 using MQTTnet.Protocol;
+using System.Buffers;
 using System.Text;
 using Titan_Core.Interfaces;
 using Titan_Core.Data;
@@ -24,7 +23,7 @@ public class MqttService : IMqttService, IDisposable
     private readonly ILogger<MqttService> _logger;
     private readonly IMqttBrokerService _mqttBrokerService;
     private readonly IServiceProvider _serviceProvider;
-    private IManagedMqttClient _mqttClient;
+    private IMqttClient _mqttClient;
     private bool _disposed = false;
 
     public bool IsConnected => _mqttClient?.IsConnected ?? false;
@@ -75,8 +74,8 @@ public class MqttService : IMqttService, IDisposable
             if (_mqttClient == null || _disposed)
             {
                 // Create MQTT client factory
-                var factory = new MqttFactory();
-                _mqttClient = factory.CreateManagedMqttClient();
+                var factory = new MqttClientFactory();
+                _mqttClient = factory.CreateMqttClient();
 
                 // Setup event handlers
                 _mqttClient.ApplicationMessageReceivedAsync += HandleMessageReceived;
@@ -94,14 +93,8 @@ public class MqttService : IMqttService, IDisposable
                 .WithCleanSession(true)
                 .Build();
 
-            // Create managed client options
-            var managedOptions = new ManagedMqttClientOptionsBuilder()
-                .WithClientOptions(clientOptions)
-                .WithAutoReconnectDelay(TimeSpan.FromSeconds(5))
-                .Build();
-
             // Start the client
-            await _mqttClient.StartAsync(managedOptions);
+            await _mqttClient.ConnectAsync(clientOptions);
 
             // Wait briefly for connection
             var retryCount = 0;
@@ -156,13 +149,12 @@ public class MqttService : IMqttService, IDisposable
 
     public async Task DisconnectAsync()
     {
-        // StopAsync is skipped while the managed client is reconnecting, so it keeps running in
-        // the background.
+        // A client that is not connected has nothing to disconnect.
         if (_mqttClient != null && _mqttClient.IsConnected)
         {
             try
             {
-                await _mqttClient.StopAsync();
+                await _mqttClient.DisconnectAsync();
                 _logger.LogInformation("Disconnected from MQTT broker");
             }
             catch (Exception ex)
@@ -172,7 +164,7 @@ public class MqttService : IMqttService, IDisposable
         }
     }
 
-    // ManagedMqttClient event handlers
+    // MqttClient event handlers
     private Task HandleConnected(MqttClientConnectedEventArgs args)
     {
         _logger.LogInformation($"MQTT client connected successfully: {args.ConnectResult.ResultCode}");
@@ -195,7 +187,7 @@ public class MqttService : IMqttService, IDisposable
         {
             // Get message components
             var topic = args.ApplicationMessage.Topic;
-            var payload = args.ApplicationMessage.PayloadSegment.ToArray();
+            var payload = args.ApplicationMessage.Payload.ToArray();
             // A fresh instance supplies only the default topic prefix, not any configured value.
             var utilitySettings = new UtilitySettings();
 

@@ -69,7 +69,7 @@ namespace Titan_Web.Controllers
                 Description = description,
                 SequenceNo = sequenceNo ?? int.MaxValue,
                 IsConfigured = true,
-                Status = EquipmentStatus.Active
+                Status = EquipmentStatus.EquipmentConnected
             };
 
             EquipmentMaster? result = await _equipmentRepository.AddUpdateEquipment(equipment);

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Mvc;
 using Titan_Core.Interfaces;
 using Titan_Core.Models.Enums;
 using Titan_Core.Helpers;
-using Titan_Core.Models.Common;
 using Titan_Core.Models.Property;
 
 namespace Titan_Web.Controllers;
@@ -88,7 +87,7 @@ public class LiveReportController : Controller
             // Generate Excel file
             var excelBytes = ExcelHelper.CreateExcelReport(data,
                                                            "Live Report",
-                                                           Titan_Core.Models.Enums.ReportType.SingleData);
+                                                           Titan_Core.Models.Enums.ReportType.Live);
 
             // The file name carries the server's local time, with hyphens in place of colons so it
             // stays a valid file name.

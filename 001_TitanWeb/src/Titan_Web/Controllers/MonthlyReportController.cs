@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using Titan_Core.Interfaces;
 using Titan_Core.Helpers;
-using Titan_Core.Models.Common;
 using Titan_Core.Models.Property;
 
 namespace Titan_Web.Controllers;
@@ -92,7 +91,7 @@ public class MonthlyReportController : Controller
             // Generate Excel file
             var excelBytes = ExcelHelper.CreateExcelReport(data,
                                                            "Monthly Report", 
-                                                           Titan_Core.Models.Enums.ReportType.MonthlyData);
+                                                           Titan_Core.Models.Enums.ReportType.Monthly);
 
             return File(
                 excelBytes,

@@ -1,5 +1,5 @@
 using System.Text.Json.Serialization;
-using Titan_Core.Utilities;
+using Titan_Core.Helpers;
 
 namespace Titan_Core.Models.Dto
 

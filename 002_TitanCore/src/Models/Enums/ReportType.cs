@@ -7,6 +7,9 @@ namespace Titan_Core.Models.Enums
     {
         Live = 1,
         Daily = 2,
-        Monthly = 3
+        Monthly = 3,
+        Hourly = 4,
+        Trend = 5,
+        SEC = 6
     }
 }

@@ -1,5 +1,5 @@
 using Titan_Core.Models.Dto;
-using Titan_Core.Models.View;
+using Titan_Core.Models.ViewModels;
 
 namespace Titan_Core.Models.Property
 {
