@@ -1,0 +1,103 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Titan_Core.Data;
+using Titan_Core.Helpers;
+using Titan_Core.Models.Property;
+
+namespace Titan.Tests;
+
+/// <summary>
+/// The program as it starts itself (its own Program and wiring), in a fresh working folder so that
+/// ../Data is new, with the licence stand-in from stubs/Apollo behind APOLLO_API_ENDPOINT.
+/// </summary>
+public sealed class TitanApp : IDisposable
+{
+    public static readonly string RepoRoot = FindRepoRoot();
+    private readonly List<Process> _standIns = new();
+
+    public WebApplicationFactory<Program> Factory { get; }
+    public string DataDirectory { get; }
+
+    public TitanApp()
+    {
+        var work = Directory.CreateTempSubdirectory("titan-tests-").FullName;
+        Directory.CreateDirectory(Path.Combine(work, "run"));
+        Directory.SetCurrentDirectory(Path.Combine(work, "run"));
+        DataDirectory = Path.Combine(work, "Data");
+
+        var apolloPort = FreePort();
+        StartStandIn("Apollo", "--urls", $"http://127.0.0.1:{apolloPort}");
+        Environment.SetEnvironmentVariable("APOLLO_API_ENDPOINT", $"http://127.0.0.1:{apolloPort}");
+
+        Environment.SetEnvironmentVariable("ASPNETCORE_TEST_CONTENTROOT_TITAN_WEB", Path.Combine(RepoRoot, "001_TitanWeb", "src"));
+        Factory = new WebApplicationFactory<Program>();
+        _ = Factory.Server;
+    }
+
+    public HttpClient Client() => Factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+    public T Scoped<T>(Func<ApplicationDbContext, T> use)
+    {
+        using var scope = Factory.Services.CreateScope();
+        return use(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>());
+    }
+
+    /// <summary>Saves the settings file as a registration would, with a licence valid for a year.</summary>
+    public UtilitySettings Register()
+    {
+        var settings = Factory.Services.GetRequiredService<UtilitySettings>();
+        settings.EXPIRY_KEY = UtilitySettingHelper.GenerateExpiryLicenseKey(12);
+        UtilitySettingHelper.SaveUtilitySettings(settings);
+        return settings;
+    }
+
+    public void Unregister() => File.Delete(Path.Combine(DataDirectory, "key.enc"));
+
+    /// <summary>Runs a stand-in from stubs/ (built beside the tests) with the given arguments.</summary>
+    public Process StartStandIn(string name, params string[] args)
+    {
+        var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Parent!.Name;
+        var dll = Path.Combine(RepoRoot, "stubs", name, "bin", configuration, "net10.0", name + ".dll");
+        var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+        info.ArgumentList.Add(dll);
+        foreach (var arg in args) info.ArgumentList.Add(arg);
+        var process = Process.Start(info)!;
+        process.OutputDataReceived += (_, _) => { };
+        process.ErrorDataReceived += (_, e) => { if (e.Data != null) Console.Error.WriteLine($"[{name}] {e.Data}"); };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        _standIns.Add(process);
+        return process;
+    }
+
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    private static string FindRepoRoot()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "Titan.slnx"))) dir = dir.Parent!;
+        return dir.FullName;
+    }
+
+    public void Dispose()
+    {
+        Factory.Dispose();
+        foreach (var process in _standIns)
+        {
+            if (!process.HasExited) process.Kill(true);
+        }
+    }
+}
+
+[CollectionDefinition("program")]
+public class ProgramCollection : ICollectionFixture<TitanApp> { }
