@@ -39,6 +39,7 @@ public static class ZeroconfResolver
         CancellationToken cancellationToken = default,
         IEnumerable<NetworkInterface>? netInterfacesToSendRequestOn = null)
     {
+        var qualifiedName = new DomainName(protocol.TrimEnd('.'));
         var serviceName = new DomainName(protocol.EndsWith(".local.") ? protocol[..^".local.".Length] : protocol.TrimEnd('.'));
         var hosts = new ConcurrentDictionary<string, IZeroconfHost>();
 
@@ -46,7 +47,7 @@ public static class ZeroconfResolver
         using var discovery = new ServiceDiscovery(mdns);
         mdns.AnswerReceived += (_, e) =>
         {
-            foreach (var host in ReadHosts(e.Message, serviceName, e.RemoteEndPoint.Address.ToString()))
+            foreach (var host in ReadHosts(e.Message, qualifiedName, e.RemoteEndPoint.Address.ToString()))
             {
                 if (hosts.TryAdd(host.Id, host))
                     callback?.Invoke(host);
@@ -79,7 +80,7 @@ public static class ZeroconfResolver
                     .ToDictionary(g => g.Key, g => g.Last().Length > 1 ? g.Last()[1] : ""))
                 .ToList();
             var address = records.OfType<ARecord>().FirstOrDefault(a => a.Name == srv.Target)?.Address.ToString() ?? senderAddress;
-            var services = new Dictionary<string, IService> { [serviceName + ".local."] = new Service(properties) };
+            var services = new Dictionary<string, IService> { [serviceName + "."] = new Service(properties) };
             yield return new ZeroconfHost(srv.Name.Labels[0], srv.Name.ToString(), address, services);
         }
     }

@@ -34,7 +34,10 @@ public sealed class TitanApp : IDisposable
 
         Environment.SetEnvironmentVariable("ASPNETCORE_TEST_CONTENTROOT_TITAN_WEB", Path.Combine(RepoRoot, "001_TitanWeb", "src"));
         Factory = new WebApplicationFactory<Program>();
-        _ = Factory.Server;
+        // The program's MQTT client connects and subscribes two seconds after the start.
+        var mqtt = Factory.Services.GetRequiredService<Titan_Core.Interfaces.IMqttService>();
+        Eventually(() => mqtt.IsConnected, connected => connected).Wait();
+        Thread.Sleep(500);
     }
 
     public HttpClient Client() => Factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
@@ -57,9 +60,9 @@ public sealed class TitanApp : IDisposable
     public void Unregister() => File.Delete(Path.Combine(DataDirectory, "key.enc"));
 
     /// <summary>Runs a stand-in from stubs/ (built beside the tests) with the given arguments.</summary>
-    public Process StartStandIn(string name, params string[] args)
+    public StandIn StartStandIn(string name, params string[] args)
     {
-        var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Parent!.Name;
+        var configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent!.Name;
         var dll = Path.Combine(RepoRoot, "stubs", name, "bin", configuration, "net10.0", name + ".dll");
         var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
         info.ArgumentList.Add(dll);
@@ -70,7 +73,20 @@ public sealed class TitanApp : IDisposable
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
         _standIns.Add(process);
-        return process;
+        return new StandIn(process);
+    }
+
+    /// <summary>Polls until the probe's value passes the check, for up to the given seconds.</summary>
+    public static async Task<T> Eventually<T>(Func<T> probe, Func<T, bool> check, int seconds = 30)
+    {
+        var until = DateTime.Now.AddSeconds(seconds);
+        var value = probe();
+        while (!check(value) && DateTime.Now < until)
+        {
+            await Task.Delay(250);
+            value = probe();
+        }
+        return value;
     }
 
     public static int FreePort()
@@ -96,6 +112,15 @@ public sealed class TitanApp : IDisposable
         {
             if (!process.HasExited) process.Kill(true);
         }
+    }
+}
+
+public sealed record StandIn(Process Process) : IDisposable
+{
+    public void Dispose()
+    {
+        if (!Process.HasExited) Process.Kill(true);
+        Process.WaitForExit();
     }
 }
 

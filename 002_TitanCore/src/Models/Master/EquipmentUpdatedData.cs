@@ -12,7 +12,7 @@ namespace Titan_Core.Models.Master
         public int EquipmentId { get; set; }
         public virtual EquipmentMaster Equipment { get; set; }
         public DateTime EntryDate { get; set; }
-        public string UpdatedData { get; set; }
+        public string? UpdatedData { get; set; }
         public DateTime LastUpdateTime { get; set; }
     }
 }
