@@ -1,10 +1,16 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Titan_Core.Data;
 using Titan_Core.Helpers;
+using Titan_Core.Models.Dto;
+using Titan_Core.Models.Enums;
+using Titan_Core.Models.Master;
 using Titan_Core.Models.Property;
 
 namespace Titan.Tests;
@@ -58,6 +64,52 @@ public sealed class TitanApp : IDisposable
     }
 
     public void Unregister() => File.Delete(Path.Combine(DataDirectory, "key.enc"));
+
+    /// <summary>
+    /// Stores a configured, connected meter with one log row per reading (kWh and kVAh counters,
+    /// 3 kVAh apart) and one daily row per day of readings, as ingestion would leave them.
+    /// </summary>
+    public EquipmentMaster AddMeter(string hwid, string sku, params (DateTime When, double Kwh)[] readings)
+    {
+        var meter = new EquipmentMaster
+        {
+            HWID = hwid, Name = "Meter " + hwid, Description = "Line " + hwid, DeviceSKU = sku, IsConfigured = true,
+            Status = EquipmentStatus.EquipmentConnected, SequenceNo = int.Parse(hwid), CreatedDate = DateTime.Now
+        };
+        string Payload((DateTime When, double Kwh) r) => JsonSerializer.Serialize(new EnergyMeterModel
+        {
+            HWID = hwid, Energy_KWHtot = r.Kwh, Energy_KVAHtot = r.Kwh + 3, PF_PFsystem = 0.9, Voltage_Vphase_phase = 410, IsLiveData = true,
+            AnalogIP_1 = new AnalogInput { tag = "AI1", value = 7 }, AnalogIP_2 = new AnalogInput { tag = "AI2", value = 9 }, HRM1_V = 7200
+        });
+        Scoped(db =>
+        {
+            db.Add(meter);
+            db.SaveChanges();
+            var last = readings.MaxBy(r => r.When);
+            db.Add(new EquipmentUpdatedData { EquipmentId = meter.EquipmentId, UpdatedData = Payload(last), LastUpdateTime = last.When, EntryDate = last.When });
+            db.AddRange(readings.Select(r => new EquipmentDataLog { EquipmentId = meter.EquipmentId, DeviceDate = r.When, EntryDate = r.When, EquipmentData = Payload(r) }));
+            db.AddRange(readings.GroupBy(r => r.When.Date).Select(day => new EquipmentDailyData
+            {
+                EquipmentId = meter.EquipmentId, Date = day.Key, MinKwH = day.Min(r => r.Kwh), MaxKwH = day.Max(r => r.Kwh),
+                TotalKwH = day.Max(r => r.Kwh) - day.Min(r => r.Kwh), MinKVAH = day.Min(r => r.Kwh) + 3, MaxKVAH = day.Max(r => r.Kwh) + 3,
+                TotalKVAH = day.Max(r => r.Kwh) - day.Min(r => r.Kwh), MaxDemand = 12, AveragePowerFactor = 0.9
+            }));
+            return db.SaveChanges();
+        });
+        return meter;
+    }
+
+    /// <summary>The first sheet of an .xlsx as rows of cell texts.</summary>
+    public static List<List<string>> ReadSheet(byte[] xlsx)
+    {
+        using var document = SpreadsheetDocument.Open(new MemoryStream(xlsx), false);
+        var workbook = document.WorkbookPart!;
+        return workbook.WorksheetParts.First().Worksheet.Descendants<Row>()
+            .Select(row => row.Elements<Cell>().Select(cell => cell.DataType?.Value == CellValues.SharedString
+                ? workbook.SharedStringTablePart!.SharedStringTable.ElementAt(int.Parse(cell.InnerText)).InnerText
+                : cell.CellValue?.Text ?? "").ToList())
+            .ToList();
+    }
 
     /// <summary>Runs a stand-in from stubs/ (built beside the tests) with the given arguments.</summary>
     public StandIn StartStandIn(string name, params string[] args)
