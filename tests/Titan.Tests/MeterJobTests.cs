@@ -68,7 +68,7 @@ public class MeterJobTests(TitanApp app)
     {
         app.Register();
         using var meter = app.StartStandIn("Meter", "--hwid", "3003", "--mac", "02:00:0a:63:30:03", "--sku", "TITAN_212", "--sku-id", "2", "--interval", "1");
-        await Task.Delay(1000);
+        await TitanApp.Eventually(() => { try { using var probe = new System.Net.Sockets.TcpClient("10.99.0.2", 8080); return true; } catch { return false; } }, up => up);
         var client = app.Client();
         var response = await client.PostAsJsonAsync("/EquipmentConfig/ConnectMeter",
             new { HWID = "3003", DeviceIPAddress = "10.99.0.2", DeviceMacAddress = "02:00:0a:63:30:03" });
