@@ -8,9 +8,6 @@ namespace Titan.Tests;
 [Collection("program")]
 public class PageTests(TitanApp app)
 {
-    private static FormUrlEncodedContent Form(params (string Key, object Value)[] fields) =>
-        new(fields.Select(f => new KeyValuePair<string, string>(f.Key, Convert.ToString(f.Value, System.Globalization.CultureInfo.InvariantCulture)!)));
-
     [Fact]
     public async Task Dashboard_shows_cards_filters_them_and_serves_a_meters_inputs()
     {
@@ -43,18 +40,19 @@ public class PageTests(TitanApp app)
         Assert.Contains("Meter 4201 (4201)", await client.GetStringAsync("/LiveReport"));
 
         (string, object)[] span = [("equipmentId", meter.EquipmentId), ("startDate", now.AddHours(-1).ToString("s")), ("endDate", now.ToString("s"))];
-        var html = await (await client.PostAsync("/LiveReport/GetReportData", Form([.. span, ("pageNumber", 2), ("pageSize", 2)]))).Content.ReadAsStringAsync();
+        var html = await (await client.PostAsync("/LiveReport/GetReportData", TitanApp.Form([.. span, ("pageNumber", 2), ("pageSize", 2)]))).Content.ReadAsStringAsync();
         Assert.Contains("Energy_KWHtot", html);
         Assert.Single(System.Text.RegularExpressions.Regex.Matches(html, "<td>Meter 4201</td>"));
         Assert.Contains("Page 2 of 2, 3 records", html);
 
-        var sheet = TitanApp.ReadSheet(await (await client.PostAsync("/LiveReport/ExportReportData", Form(span))).Content.ReadAsByteArrayAsync());
+        var sheet = TitanApp.ReadSheet(await (await client.PostAsync("/LiveReport/ExportReportData", TitanApp.Form(span))).Content.ReadAsByteArrayAsync());
         var header = sheet.FindIndex(r => r.Contains("Energy_KWHtot"));
-        Assert.Equal(["12.5", "11", "10"], sheet.Skip(header + 1).Select(r => r[header < 0 ? 0 : sheet[header].IndexOf("Energy_KWHtot")]));
+        var column = sheet[header].IndexOf("Energy_KWHtot");
+        Assert.Equal(["12.5", "11", "10"], sheet.Skip(header + 1).Select(r => r[column]));
 
         (string, object)[] empty = [("equipmentId", meter.EquipmentId), ("startDate", now.AddDays(-9).ToString("s")), ("endDate", now.AddDays(-8).ToString("s"))];
-        Assert.Contains("No data found for the selected criteria", await (await client.PostAsync("/LiveReport/GetReportData", Form(empty))).Content.ReadAsStringAsync());
-        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync("/LiveReport/ExportReportData", Form(empty))).StatusCode);
+        Assert.Contains("No data found for the selected criteria", await (await client.PostAsync("/LiveReport/GetReportData", TitanApp.Form(empty))).Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync("/LiveReport/ExportReportData", TitanApp.Form(empty))).StatusCode);
     }
 
     [Fact]
@@ -67,15 +65,15 @@ public class PageTests(TitanApp app)
         Assert.Contains("Meter 4301 (4301)", await client.GetStringAsync("/DailyReport"));
 
         (string, object)[] march = [("equipmentIds[]", meter.EquipmentId), ("month", 3), ("year", 2025)];
-        var html = await (await client.PostAsync("/DailyReport/GetReportData", Form(march))).Content.ReadAsStringAsync();
+        var html = await (await client.PostAsync("/DailyReport/GetReportData", TitanApp.Form(march))).Content.ReadAsStringAsync();
         Assert.Contains("<td>2025-03-10 00:00</td>", html);
         Assert.Contains("<td>30</td>", html);
         Assert.Contains("<td>2025-03-11 00:00</td>", html);
 
-        var sheet = TitanApp.ReadSheet(await (await client.PostAsync("/DailyReport/ExportReportData", Form(march))).Content.ReadAsByteArrayAsync());
+        var sheet = TitanApp.ReadSheet(await (await client.PostAsync("/DailyReport/ExportReportData", TitanApp.Form(march))).Content.ReadAsByteArrayAsync());
         Assert.Contains(sheet, r => r.SequenceEqual([$"{new DateTime(2025, 3, 11).ToOADate()}", $"{new DateTime(2025, 3, 12).ToOADate()}", "Meter 4301", "Line 4301", "4301", "140", "145", "5", "143", "148", "5", "12", "0.9"]));
-        Assert.Contains("No data found for the selected criteria", await (await client.PostAsync("/DailyReport/GetReportData", Form([.. march[..2], ("year", 2019)]))).Content.ReadAsStringAsync());
-        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync("/DailyReport/ExportReportData", Form([.. march[..2], ("year", 2019)]))).StatusCode);
+        Assert.Contains("No data found for the selected criteria", await (await client.PostAsync("/DailyReport/GetReportData", TitanApp.Form([.. march[..2], ("year", 2019)]))).Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync("/DailyReport/ExportReportData", TitanApp.Form([.. march[..2], ("year", 2019)]))).StatusCode);
     }
 
     [Fact]
@@ -88,13 +86,13 @@ public class PageTests(TitanApp app)
         Assert.Contains("Meter 4401 (4401)", await client.GetStringAsync("/MonthlyReport"));
 
         (string, object)[] year = [("equipmentIds[]", meter.EquipmentId), ("year", 2024)];
-        var html = await (await client.PostAsync("/MonthlyReport/GetReportData", Form(year))).Content.ReadAsStringAsync();
+        var html = await (await client.PostAsync("/MonthlyReport/GetReportData", TitanApp.Form(year))).Content.ReadAsStringAsync();
         Assert.Contains("May 2024", html);
         Assert.Contains("June 2024", html);
 
-        var sheet = TitanApp.ReadSheet(await (await client.PostAsync("/MonthlyReport/ExportReportData", Form(year))).Content.ReadAsByteArrayAsync());
+        var sheet = TitanApp.ReadSheet(await (await client.PostAsync("/MonthlyReport/ExportReportData", TitanApp.Form(year))).Content.ReadAsByteArrayAsync());
         Assert.Contains(sheet, r => r.SequenceEqual([$"{new DateTime(2024, 5, 1).ToOADate()}", "Meter 4401", "Line 4401", "4401", "100", "145", "35", "103", "148", "35", "12", "0.9"]));
-        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync("/MonthlyReport/ExportReportData", Form(("year", 2019)))).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync("/MonthlyReport/ExportReportData", TitanApp.Form(("year", 2019)))).StatusCode);
     }
 
     [Fact]

@@ -10,9 +10,6 @@ namespace Titan.Tests;
 [Collection("program")]
 public class SettingsTests(TitanApp app)
 {
-    private static FormUrlEncodedContent Form(params (string Key, string Value)[] fields) =>
-        new(fields.Select(f => new KeyValuePair<string, string>(f.Key, f.Value)));
-
     private static async Task<(HttpStatusCode, string?)> Answer(Task<HttpResponseMessage> request)
     {
         var response = await request;
@@ -27,7 +24,7 @@ public class SettingsTests(TitanApp app)
         var client = app.Client();
         Assert.Contains("RegisterUserAndGenerateLicenseKey", await client.GetStringAsync("/UtilitySettings/Register"));
 
-        var registration = Form(("ORGANIZATION_NAME", "Plant"), ("USER_FIRST_NAME", "Ada"), ("USER_LAST_NAME", "L"),
+        var registration = TitanApp.Form(("ORGANIZATION_NAME", "Plant"), ("USER_FIRST_NAME", "Ada"), ("USER_LAST_NAME", "L"),
             ("USER_EMAIL", "ada@plant.test"), ("USER_PHONE_NUMBER", "123"), ("shiftStartHour", "6"), ("shiftStartMinute", "0"));
         Assert.Equal((HttpStatusCode.BadRequest, "Failed to Generate License Key"),
             await Answer(client.PostAsync("/UtilitySettings/RegisterUserAndGenerateLicenseKey", registration)));
@@ -45,15 +42,15 @@ public class SettingsTests(TitanApp app)
         var client = app.Client();
         Assert.Contains("1.0.3", await client.GetStringAsync("/UtilitySettings/GetSettingsPopup"));
 
-        Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/UtilitySettings/SetShiftTime", Form(("startHour", "6"), ("startMinute", "30")))).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/UtilitySettings/SetShiftTime", TitanApp.Form(("startHour", "6"), ("startMinute", "30")))).StatusCode);
         var shift = await client.GetFromJsonAsync<JsonElement>("/UtilitySettings/GetShiftTime");
         Assert.Equal((6, 30, 390), (shift.GetProperty("startHour").GetInt32(), shift.GetProperty("startMinute").GetInt32(), shift.GetProperty("totalMinutes").GetInt32()));
-        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/UtilitySettings/SetShiftTime", Form(("startHour", "24"), ("startMinute", "0")))).StatusCode);
-        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/UtilitySettings/SetShiftTime", Form(("startHour", "5"), ("startMinute", "60")))).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/UtilitySettings/SetShiftTime", TitanApp.Form(("startHour", "24"), ("startMinute", "0")))).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/UtilitySettings/SetShiftTime", TitanApp.Form(("startHour", "5"), ("startMinute", "60")))).StatusCode);
         Assert.Equal(390, UtilitySettingHelper.GetUtilitySettings()!.ORGANIZATION_SHIFT_START_MINUTES_OFFSET);
 
         Assert.Equal((HttpStatusCode.InternalServerError, "Failed to update user information"),
-            await Answer(client.PostAsync("/UtilitySettings/UpdateSettings", Form(("ORGANIZATION_NAME", "Other")))));
+            await Answer(client.PostAsync("/UtilitySettings/UpdateSettings", TitanApp.Form(("ORGANIZATION_NAME", "Other")))));
 
         var days = await client.GetFromJsonAsync<JsonElement>("/UtilitySettings/DaysForLicenseExpiry");
         Assert.Equal((UtilitySettingHelper.DecryptExpiryLicenseKey(settings.EXPIRY_KEY)!.Value - DateTime.Now).Days, days.GetProperty("daysForLicenseExpiry").GetInt32());

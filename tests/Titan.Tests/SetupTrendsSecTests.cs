@@ -15,9 +15,6 @@ namespace Titan.Tests;
 [Collection("program")]
 public class SetupTrendsSecTests(TitanApp app)
 {
-    private static FormUrlEncodedContent Form(params (string Key, object Value)[] fields) =>
-        new(fields.Select(f => new KeyValuePair<string, string>(f.Key, Convert.ToString(f.Value, System.Globalization.CultureInfo.InvariantCulture)!)));
-
     [Fact]
     public async Task Configuring_a_meter_names_it_and_renumbers_the_configured_meters()
     {
@@ -38,8 +35,8 @@ public class SetupTrendsSecTests(TitanApp app)
 
         Assert.True(await client.GetFromJsonAsync<bool>("/EquipmentConfig/IsEquipmentNameExists?name=Boiler%206002"));
         (string, object)[] fields = [("equipmentId", waiting.EquipmentId), ("hwid", "6002"), ("name", "Boiler 6002"), ("sequenceNo", 1)];
-        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/EquipmentConfig/ConfigureDevice", Form(fields))).StatusCode);
-        var saved = await client.PostAsync("/EquipmentConfig/ConfigureDevice", Form([.. fields, ("description", "Boiler house")]));
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/EquipmentConfig/ConfigureDevice", TitanApp.Form(fields))).StatusCode);
+        var saved = await client.PostAsync("/EquipmentConfig/ConfigureDevice", TitanApp.Form([.. fields, ("description", "Boiler house")]));
         Assert.True((await saved.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("success").GetBoolean());
 
         var configured = app.Scoped(db => db.EquipmentMaster.Where(e => e.IsConfigured).OrderBy(e => e.SequenceNo).ToList());
@@ -67,21 +64,21 @@ public class SetupTrendsSecTests(TitanApp app)
         Assert.Contains("Meter 6101 (6101)", await client.GetStringAsync("/Trends"));
         (string, object)[] span = [("equipmentId", meter.EquipmentId), ("startDate", start.Date.ToString("s")), ("endDate", start.AddDays(2).ToString("s"))];
 
-        var live = await (await client.PostAsync("/Trends/GetTrendsData", Form([.. span, ("trendMode", "live"), ("parameters", "Energy_KWHtot"), ("parameters", "PF_PFsystem")]))).Content.ReadFromJsonAsync<JsonElement>();
+        var live = await (await client.PostAsync("/Trends/GetTrendsData", TitanApp.Form([.. span, ("trendMode", "live"), ("parameters", "Energy_KWHtot"), ("parameters", "PF_PFsystem")]))).Content.ReadFromJsonAsync<JsonElement>();
         var series = live.GetProperty("seriesData").EnumerateArray().ToList();
         Assert.Equal(["Energy_KWHtot", "PF_PFsystem"], series.Select(s => s.GetProperty("parameterId").GetString()));
         Assert.Equal([10.0, 12, 20, 26], series[0].GetProperty("dataPoints").EnumerateArray().Select(p => p.GetProperty("value").GetDouble()));
 
-        var daily = await (await client.PostAsync("/Trends/GetTrendsData", Form([.. span, ("trendMode", "daily"), ("parameters", "TotalKwH")]))).Content.ReadFromJsonAsync<JsonElement>();
+        var daily = await (await client.PostAsync("/Trends/GetTrendsData", TitanApp.Form([.. span, ("trendMode", "daily"), ("parameters", "TotalKwH")]))).Content.ReadFromJsonAsync<JsonElement>();
         Assert.Equal([2.0, 6], daily.GetProperty("seriesData")[0].GetProperty("dataPoints").EnumerateArray().Select(p => p.GetProperty("value").GetDouble()));
 
-        var export = await client.PostAsync("/Trends/ExportTrendsData", Form([.. span, ("trendMode", "live"), ("parameters", "Energy_KWHtot")]));
+        var export = await client.PostAsync("/Trends/ExportTrendsData", TitanApp.Form([.. span, ("trendMode", "live"), ("parameters", "Energy_KWHtot")]));
         var sheet = TitanApp.ReadSheet(await export.Content.ReadAsByteArrayAsync());
         Assert.Equal(["26", "20", "12", "10"], sheet.SkipWhile(r => !r.Contains("Energy_KWHtot")).Skip(1).Select(r => r[4]));
 
-        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/Trends/GetTrendsData", Form([.. span, ("trendMode", "live")]))).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/Trends/GetTrendsData", TitanApp.Form([.. span, ("trendMode", "live")]))).StatusCode);
         (string, object)[] four = [.. span, ("trendMode", "live"), ("parameters", "Frequency"), ("parameters", "PF_PFR"), ("parameters", "PF_PFY"), ("parameters", "PF_PFB")];
-        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/Trends/ExportTrendsData", Form(four))).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/Trends/ExportTrendsData", TitanApp.Form(four))).StatusCode);
     }
 
     /// <summary>The template with each data row passed through the edit (cells: month, meter, product, unit, quantity).</summary>
@@ -120,7 +117,7 @@ public class SetupTrendsSecTests(TitanApp app)
         var client = app.Client();
         Assert.Contains("secEquipmentSelect", await client.GetStringAsync("/SECReport"));
 
-        var template = await (await client.PostAsync("/SECReport/GenerateSampleExcel", Form(("equipmentIds", meter.EquipmentId), ("months", 1), ("year", 2025)))).Content.ReadAsByteArrayAsync();
+        var template = await (await client.PostAsync("/SECReport/GenerateSampleExcel", TitanApp.Form(("equipmentIds", meter.EquipmentId), ("months", 1), ("year", 2025)))).Content.ReadAsByteArrayAsync();
         Assert.Contains(TitanApp.ReadSheet(template), r => r.SequenceEqual([$"{new DateTime(2025, 1, 1).ToOADate()}", "Meter 6201", "", "", "0"]));
         void Product(SheetData _, List<Cell> cells) { Set(cells[2], "Steel"); Set(cells[3], "t"); Set(cells[4], "8"); }
         var count = app.Scoped(db => db.SECProductData.Count());

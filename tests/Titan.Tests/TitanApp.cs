@@ -99,6 +99,10 @@ public sealed class TitanApp : IDisposable
         return meter;
     }
 
+    /// <summary>A posted form with the given fields, values in the invariant culture.</summary>
+    public static FormUrlEncodedContent Form(params (string Key, object Value)[] fields) =>
+        new(fields.Select(f => new KeyValuePair<string, string>(f.Key, Convert.ToString(f.Value, System.Globalization.CultureInfo.InvariantCulture)!)));
+
     /// <summary>The first sheet of an .xlsx as rows of cell texts.</summary>
     public static List<List<string>> ReadSheet(byte[] xlsx)
     {
