@@ -67,10 +67,10 @@ public static class ZeroconfResolver
     }
 
     /// <summary>Builds a host for every SRV record of the service in one mDNS answer.</summary>
-    private static IEnumerable<IZeroconfHost> ReadHosts(Message message, DomainName serviceName, string senderAddress)
+    private static IEnumerable<IZeroconfHost> ReadHosts(Message message, DomainName qualifiedName, string senderAddress)
     {
         var records = message.Answers.Concat(message.AdditionalRecords).ToList();
-        foreach (var srv in records.OfType<SRVRecord>().Where(r => r.Name.IsSubdomainOf(serviceName)))
+        foreach (var srv in records.OfType<SRVRecord>().Where(r => r.Name.IsSubdomainOf(qualifiedName)))
         {
             var properties = records.OfType<TXTRecord>()
                 .Where(t => t.Name == srv.Name)
@@ -80,7 +80,7 @@ public static class ZeroconfResolver
                     .ToDictionary(g => g.Key, g => g.Last().Length > 1 ? g.Last()[1] : ""))
                 .ToList();
             var address = records.OfType<ARecord>().FirstOrDefault(a => a.Name == srv.Target)?.Address.ToString() ?? senderAddress;
-            var services = new Dictionary<string, IService> { [serviceName + "."] = new Service(properties) };
+            var services = new Dictionary<string, IService> { [qualifiedName + "."] = new Service(properties) };
             yield return new ZeroconfHost(srv.Name.Labels[0], srv.Name.ToString(), address, services);
         }
     }
