@@ -6,6 +6,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Titan_Core.Data;
 using Titan_Core.Helpers;
 using Titan_Core.Models.Dto;
@@ -163,6 +164,13 @@ public sealed class TitanApp : IDisposable
 
     public void Dispose()
     {
+        // The program's own app.Run stops the host when the application stops; waiting for that
+        // first keeps the factory's own stop from running the hosted services' StopAsync alongside it.
+        var lifetime = Factory.Services.GetRequiredService<IHostApplicationLifetime>();
+        var stopped = new TaskCompletionSource();
+        lifetime.ApplicationStopped.Register(() => stopped.TrySetResult());
+        lifetime.StopApplication();
+        stopped.Task.Wait(TimeSpan.FromSeconds(30));
         Factory.Dispose();
         foreach (var process in _standIns)
         {
