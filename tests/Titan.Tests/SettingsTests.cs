@@ -10,13 +10,6 @@ namespace Titan.Tests;
 [Collection("program")]
 public class SettingsTests(TitanApp app)
 {
-    private static async Task<(HttpStatusCode, string?)> Answer(Task<HttpResponseMessage> request)
-    {
-        var response = await request;
-        var body = await response.Content.ReadFromJsonAsync<JsonElement>();
-        return (response.StatusCode, body.GetProperty("message").GetString());
-    }
-
     [Fact]
     public async Task Registration_is_refused_by_the_licence_server_and_saves_nothing()
     {
@@ -27,11 +20,11 @@ public class SettingsTests(TitanApp app)
         var registration = TitanApp.Form(("ORGANIZATION_NAME", "Plant"), ("USER_FIRST_NAME", "Ada"), ("USER_LAST_NAME", "L"),
             ("USER_EMAIL", "ada@plant.test"), ("USER_PHONE_NUMBER", "123"), ("shiftStartHour", "6"), ("shiftStartMinute", "0"));
         Assert.Equal((HttpStatusCode.BadRequest, "Failed to Generate License Key"),
-            await Answer(client.PostAsync("/UtilitySettings/RegisterUserAndGenerateLicenseKey", registration)));
+            await TitanApp.Answer(client.PostAsync("/UtilitySettings/RegisterUserAndGenerateLicenseKey", registration)));
         Assert.False(UtilitySettingHelper.IsUtilityRegistered());
 
-        Assert.Equal((HttpStatusCode.BadRequest, "License key is required"), await Answer(client.GetAsync("/UtilitySettings/IsLicenceExpiryKeyValid?licenseKey=")));
-        Assert.Equal((HttpStatusCode.BadRequest, "Invalid license key"), await Answer(client.GetAsync("/UtilitySettings/IsLicenceExpiryKeyValid?licenseKey=wrong")));
+        Assert.Equal((HttpStatusCode.BadRequest, "License key is required"), await TitanApp.Answer(client.GetAsync("/UtilitySettings/IsLicenceExpiryKeyValid?licenseKey=")));
+        Assert.Equal((HttpStatusCode.BadRequest, "Invalid license key"), await TitanApp.Answer(client.GetAsync("/UtilitySettings/IsLicenceExpiryKeyValid?licenseKey=wrong")));
         Assert.Equal(HttpStatusCode.Redirect, (await client.GetAsync("/UtilitySettings/GetSettingsPopup")).StatusCode);
     }
 
@@ -50,7 +43,7 @@ public class SettingsTests(TitanApp app)
         Assert.Equal(390, UtilitySettingHelper.GetUtilitySettings()!.ORGANIZATION_SHIFT_START_MINUTES_OFFSET);
 
         Assert.Equal((HttpStatusCode.InternalServerError, "Failed to update user information"),
-            await Answer(client.PostAsync("/UtilitySettings/UpdateSettings", TitanApp.Form(("ORGANIZATION_NAME", "Other")))));
+            await TitanApp.Answer(client.PostAsync("/UtilitySettings/UpdateSettings", TitanApp.Form(("ORGANIZATION_NAME", "Other")))));
 
         var days = await client.GetFromJsonAsync<JsonElement>("/UtilitySettings/DaysForLicenseExpiry");
         Assert.Equal((UtilitySettingHelper.DecryptExpiryLicenseKey(settings.EXPIRY_KEY)!.Value - DateTime.Now).Days, days.GetProperty("daysForLicenseExpiry").GetInt32());

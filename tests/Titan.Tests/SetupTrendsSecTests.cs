@@ -101,12 +101,8 @@ public class SetupTrendsSecTests(TitanApp app)
         cell.CellValue = new CellValue(text);
     }
 
-    private static async Task<(HttpStatusCode, string)> Upload(HttpClient client, byte[] xlsx)
-    {
-        var content = new MultipartFormDataContent { { new ByteArrayContent(xlsx), "file", "sec.xlsx" } };
-        var response = await client.PostAsync("/SECReport/ImportSECData", content);
-        return (response.StatusCode, (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("message").GetString()!);
-    }
+    private static Task<(HttpStatusCode, string?)> Upload(HttpClient client, byte[] xlsx) =>
+        TitanApp.Answer(client.PostAsync("/SECReport/ImportSECData", new MultipartFormDataContent { { new ByteArrayContent(xlsx), "file", "sec.xlsx" } }));
 
     [Fact]
     public async Task Sec_template_filled_in_imports_and_shows_the_months_kwh_per_unit()

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Net;
+using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text.Json;
 using DocumentFormat.OpenXml.Packaging;
@@ -103,6 +104,14 @@ public sealed class TitanApp : IDisposable
     /// <summary>A posted form with the given fields, values in the invariant culture.</summary>
     public static FormUrlEncodedContent Form(params (string Key, object Value)[] fields) =>
         new(fields.Select(f => new KeyValuePair<string, string>(f.Key, Convert.ToString(f.Value, System.Globalization.CultureInfo.InvariantCulture)!)));
+
+    /// <summary>An answer's status and the message of its JSON body.</summary>
+    public static async Task<(HttpStatusCode, string?)> Answer(Task<HttpResponseMessage> request)
+    {
+        var response = await request;
+        var body = await response.Content.ReadFromJsonAsync<JsonElement>();
+        return (response.StatusCode, body.GetProperty("message").GetString());
+    }
 
     /// <summary>The first sheet of an .xlsx as rows of cell texts.</summary>
     public static List<List<string>> ReadSheet(byte[] xlsx)
