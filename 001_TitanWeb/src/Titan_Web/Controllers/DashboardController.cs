@@ -40,7 +40,7 @@ namespace Titan_Web.Controllers
                 Console.Error.WriteLine($"Error fetching equipment data: {ex.Message}");
                 
                 // Return an empty list
-                return PartialView(new List<EquipmentDto>());
+                return PartialView(new List<EquipmentDashboardCardDto>());
             }
         }
 
