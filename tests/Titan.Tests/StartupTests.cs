@@ -11,7 +11,10 @@ public class StartupTests(TitanApp app)
     public async Task Program_creates_the_database_and_the_broker_accepts_mqtt_clients()
     {
         Assert.True(File.Exists(Path.Combine(app.DataDirectory, "titan_equipments.db")));
-        Assert.True(app.Scoped(db => db.EquipmentMaster.Count()) >= 0);
+        var (tables, mapped) = app.Scoped(db => (
+            db.Database.SqlQueryRaw<string>("SELECT name AS Value FROM sqlite_master WHERE type = 'table'").ToList(),
+            db.Model.GetEntityTypes().Select(e => e.GetTableName()).ToList()));
+        Assert.All(mapped, table => Assert.Contains(table, tables));
 
         using var client = new MqttClientFactory().CreateMqttClient();
         var result = await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", 1883).Build());
