@@ -98,6 +98,17 @@ public class MeterJobTests(TitanApp app)
             return db.SaveChanges();
         });
 
+        // Deletes that the database keeps rejecting end the purge as a failure instead of a retry loop.
+        app.Scoped(db => db.Database.ExecuteSqlRaw("CREATE TRIGGER keep_data BEFORE DELETE ON EquipmentDataLog BEGIN SELECT RAISE(ABORT, 'kept'); END; " +
+            "CREATE TRIGGER keep_errors BEFORE DELETE ON EquipmentErrorLog BEGIN SELECT RAISE(ABORT, 'kept'); END;"));
+        using (var scope = app.Factory.Services.CreateScope())
+        {
+            var logs = scope.ServiceProvider.GetRequiredService<IEquipmentLogRepository>();
+            Assert.False((await Task.Run(() => logs.DeleteOldDataLogs(10)).WaitAsync(TimeSpan.FromSeconds(10))).ResponseStatus);
+            Assert.False((await Task.Run(() => logs.DeleteOldErrorLogs(5)).WaitAsync(TimeSpan.FromSeconds(10))).ResponseStatus);
+        }
+        app.Scoped(db => db.Database.ExecuteSqlRaw("DROP TRIGGER keep_data; DROP TRIGGER keep_errors;"));
+
         await app.Factory.Services.GetRequiredService<ILogCleanupService>().TriggerCleanupNow();
 
         Assert.Equal(["new"], app.Scoped(db => db.EquipmentDataLog.Where(l => l.EquipmentId == equipment.EquipmentId).Select(l => l.EquipmentData).ToList()));

@@ -85,17 +85,17 @@ namespace Titan_Core.Repositories
             int rowsAffected;
             bool isAllLogsDeleted;
 
-            // Repeats until a batch query finds no old rows, the one case that returns (true, 0);
-            // each pass deletes at most 100 rows.
+            // Repeats while a batch deletes rows; stops when a batch query finds no old rows
+            // (true, 0) or a batch fails (false, 0). Each pass deletes at most 100 rows.
             do
             {
                 (isAllLogsDeleted, rowsAffected) = await DeleteDataLogsByBatch(100, daysToKeep);
-            } while (!isAllLogsDeleted || rowsAffected != 0);
+            } while (!isAllLogsDeleted && rowsAffected != 0);
 
             return new ResponseStatusDto
             {
-                ResponseStatus = true,
-                Message = "Old data logs deleted successfully."
+                ResponseStatus = isAllLogsDeleted,
+                Message = isAllLogsDeleted ? "Old data logs deleted successfully." : "Failed to delete old data logs."
             };
         }
 
@@ -130,8 +130,8 @@ namespace Titan_Core.Repositories
                 // Only the exception message is written; the exception is not rethrown.
                 Console.WriteLine($"Error occurred while deleting logs: {_ex.Message}");
 
-                // Reports the batch as unfinished with nothing removed, after writing the message
-                // to the console.
+                // Reports the batch as failed, (false, 0), which ends the purge, after writing the
+                // message to the console.
                 return new Tuple<bool, int>(false, 0);
             }
         }
@@ -141,17 +141,17 @@ namespace Titan_Core.Repositories
             int rowsAffected;
             bool isAllLogsDeleted;
 
-            // Repeats until a batch query finds no expired rows, the one case that returns (true,
-            // 0); each pass deletes at most 100 rows.
+            // Repeats while a batch deletes rows; stops when a batch query finds no expired rows
+            // (true, 0) or a batch fails (false, 0). Each pass deletes at most 100 rows.
             do
             {
                 (isAllLogsDeleted, rowsAffected) = await DeleteErrorLogsByBatch(100, daysToKeep);
-            } while (!isAllLogsDeleted || rowsAffected != 0);
+            } while (!isAllLogsDeleted && rowsAffected != 0);
 
             return new ResponseStatusDto
             {
-                ResponseStatus = true,
-                Message = "Old data logs deleted successfully."
+                ResponseStatus = isAllLogsDeleted,
+                Message = isAllLogsDeleted ? "Old data logs deleted successfully." : "Failed to delete old error logs."
             };
         }
 
