@@ -25,7 +25,10 @@ public class EquipmentDataRepository : IEquipmentDataRepository, IDisposable
 
     public bool ClearCache()
     {
-        _cache.Clear();
+        lock (_cache)
+        {
+            _cache.Clear();
+        }
         return true;
     }
 
@@ -47,18 +50,23 @@ public class EquipmentDataRepository : IEquipmentDataRepository, IDisposable
         {
             var yesterday = DateTime.Now.AddDays(-1);
             
-            if (_cache != null && _cache.Count > 0)
+            // The cache is static and shared by every scope and this timer, so each access holds
+            // its lock.
+            lock (_cache)
             {
-                // Remove old shift entries that are past (more than 24 hours old)
-                foreach (var equipmentEntry in _cache)
+                if (_cache != null && _cache.Count > 0)
                 {
-                    var shiftsToRemove = equipmentEntry.Value
-                        .Where(s => s.Key < yesterday)
-                        .ToList();
-
-                    foreach (var shift in shiftsToRemove)
+                    // Remove old shift entries that are past (more than 24 hours old)
+                    foreach (var equipmentEntry in _cache)
                     {
-                        _cache[equipmentEntry.Key].Remove(shift.Key);
+                        var shiftsToRemove = equipmentEntry.Value
+                            .Where(s => s.Key < yesterday)
+                            .ToList();
+
+                        foreach (var shift in shiftsToRemove)
+                        {
+                            _cache[equipmentEntry.Key].Remove(shift.Key);
+                        }
                     }
                 }
             }
@@ -70,19 +78,25 @@ public class EquipmentDataRepository : IEquipmentDataRepository, IDisposable
 
     private static void AddToCache(int equipmentId, DateTime shiftStartTime, int dailyDataId)
     {
-        if (!_cache.ContainsKey(equipmentId))
+        lock (_cache)
         {
-            _cache[equipmentId] = new Dictionary<DateTime, int>();
-        }
+            if (!_cache.ContainsKey(equipmentId))
+            {
+                _cache[equipmentId] = new Dictionary<DateTime, int>();
+            }
 
-        _cache[equipmentId][shiftStartTime] = dailyDataId;
+            _cache[equipmentId][shiftStartTime] = dailyDataId;
+        }
     }
 
     private static int GetCachedDailyDataId(int equipmentId, DateTime shiftStartTime)
     {
-        if (_cache.ContainsKey(equipmentId) && _cache[equipmentId].ContainsKey(shiftStartTime))
+        lock (_cache)
         {
-            return _cache[equipmentId][shiftStartTime];
+            if (_cache.ContainsKey(equipmentId) && _cache[equipmentId].ContainsKey(shiftStartTime))
+            {
+                return _cache[equipmentId][shiftStartTime];
+            }
         }
 
         return 0;
