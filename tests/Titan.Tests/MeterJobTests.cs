@@ -2,6 +2,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using MQTTnet;
 using Titan_Core.Interfaces;
 using Titan_Core.Models.Dto;
 using Titan_Core.Models.Enums;
@@ -43,6 +44,14 @@ public class MeterJobTests(TitanApp app)
 
         var error = app.Scoped(db => db.EquipmentErrorLog.OrderBy(e => e.ID).Skip(errorsBefore).ToList());
         Assert.Contains(error, e => e.PayloadString!.StartsWith("{\"HWID\":\"3001\"") && e.ErrorMessage.StartsWith("Failed to deserialize"));
+
+        // Three readings in one shift with power factors 0.5, 0.5 and 0.8: the shift keeps their average.
+        using var publisher = new MqttClientFactory().CreateMqttClient();
+        await publisher.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", 1883).Build());
+        foreach (var pf in new[] { 0.5, 0.5, 0.8 })
+            await publisher.PublishStringAsync("TITAN/PAYLOAD", JsonSerializer.Serialize(new { HWID = "3005", RTCDate = DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss"), PF_PFsystem = pf }));
+        var average = await TitanApp.Eventually(() => app.Scoped(db => db.EquipmentDailyData.Where(d => d.Equipment.HWID == "3005").Select(d => d.AveragePowerFactor).ToList()), a => a.Count == 1 && Math.Abs(a[0] - 0.6) < 1e-9, 10);
+        Assert.Equal(0.6, Assert.Single(average), 9);
     }
 
     [Fact]

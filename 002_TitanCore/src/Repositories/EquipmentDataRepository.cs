@@ -214,7 +214,11 @@ public class EquipmentDataRepository : IEquipmentDataRepository, IDisposable
 
         dailyData.MaxDemand = Math.Max(dailyData.MaxDemand, data.RecordedMaxDemand);
 
-        dailyData.AveragePowerFactor = (dailyData.AveragePowerFactor + data.PF_PFsystem) / 2;
+        // Running mean over the shift's readings; this reading's log row is already saved, so it
+        // is counted.
+        var readings = await _context.EquipmentDataLog.CountAsync(d => d.EquipmentId == dailyData.EquipmentId &&
+            d.DeviceDate >= dailyData.Date && d.DeviceDate <= dailyData.Date.AddHours(24));
+        dailyData.AveragePowerFactor += (data.PF_PFsystem - dailyData.AveragePowerFactor) / Math.Max(readings, 2);
 
         _context.Entry(dailyData).State = EntityState.Modified;
         await _context.SaveChangesAsync();
