@@ -1,6 +1,9 @@
 using System.Net;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging.Abstractions;
 using MQTTnet;
+using Titan_Core.Interfaces;
+using Titan_Core.Services;
 
 namespace Titan.Tests;
 
@@ -19,6 +22,32 @@ public class StartupTests(TitanApp app)
         using var client = new MqttClientFactory().CreateMqttClient();
         var result = await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", 1883).Build());
         Assert.Equal(MqttClientConnectResultCode.Success, result.ResultCode);
+
+        // A first connection that fails at the start is retried by the monitor, which then subscribes.
+        var flaky = new FirstConnectFails();
+        var service = new MqttBackgroundService(NullLogger<MqttBackgroundService>.Instance, flaky);
+        await service.StartAsync(CancellationToken.None);
+        await TitanApp.Eventually(() => flaky.Topics.Count, n => n > 0, 10);
+        await service.StopAsync(CancellationToken.None);
+        Assert.Equal(["TITAN/PAYLOAD"], flaky.Topics);
+    }
+
+    private sealed class FirstConnectFails : IMqttService
+    {
+        public List<string> Topics { get; } = [];
+        public bool IsConnected { get; private set; }
+        private int _attempts;
+
+        public Task ConnectAsync(string brokerAddress, int port) =>
+            ++_attempts == 1 ? throw new TimeoutException("Connection to MQTT broker timed out") : Task.FromResult(IsConnected = true);
+
+        public Task SubscribeAsync(string topic)
+        {
+            Topics.Add(topic);
+            return Task.CompletedTask;
+        }
+
+        public Task DisconnectAsync() => Task.CompletedTask;
     }
 
     [Fact]

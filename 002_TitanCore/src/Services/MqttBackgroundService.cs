@@ -26,16 +26,21 @@ namespace Titan_Core.Services {
                     ? new[] { "TITAN/PAYLOAD" }
                     : new[] { settings.MQTT_SUBSCRIBE_TOPIC };
 
-                // Connect directly
+                // Connect directly; a failure here is left to the monitor loop below to retry
                 _logger.LogInformation($"Connecting to MQTT broker at {brokerAddress}:{brokerPort}");
-                await _mqttService.ConnectAsync(brokerAddress, brokerPort);
+                try {
+                    await _mqttService.ConnectAsync(brokerAddress, brokerPort);
 
-                // Subscribe to configured topics
-                foreach (var topic in topics) {
-                    await _mqttService.SubscribeAsync(topic);
+                    // Subscribe to configured topics
+                    foreach (var topic in topics) {
+                        await _mqttService.SubscribeAsync(topic);
+                    }
+
+                    _logger.LogInformation($"MQTT Background Service started. Connected to {brokerAddress}:{brokerPort}");
                 }
-
-                _logger.LogInformation($"MQTT Background Service started. Connected to {brokerAddress}:{brokerPort}");
+                catch (Exception connectEx) {
+                    _logger.LogError("Failed to connect to MQTT broker: " + connectEx.Message);
+                }
 
                 // Keep the service running and monitor connection
                 while (!stoppingToken.IsCancellationRequested) {
