@@ -118,8 +118,18 @@ public class SetupTrendsSecTests(TitanApp app)
         void Product(SheetData _, List<Cell> cells) { Set(cells[2], "Steel"); Set(cells[3], "t"); Set(cells[4], "8"); }
         var count = app.Scoped(db => db.SECProductData.Count());
 
-        var unknown = await Upload(client, Fill(template, (sheet, cells) => { Product(sheet, cells); Set(cells[1], "No such meter"); }));
+        var unknown = await Upload(client, Fill(template, (sheet, cells) =>
+        {
+            Product(sheet, cells);
+            var other = new Row(cells.Select(c => c.CloneNode(true))) { RowIndex = 6 };
+            Set(other.Elements<Cell>().ElementAt(1), "No such meter");
+            sheet.Append(other);
+        }));
         Assert.Equal((HttpStatusCode.BadRequest, "Equipment <b>'No such meter'</b> not found or not configured."), unknown);
+        // A blank cell left out of the row XML (here Product UOM), and a blank Quantity, are missing data.
+        var noUnit = await Upload(client, Fill(template, (sheet, cells) => { Product(sheet, cells); cells[3].Remove(); }));
+        var noQuantity = await Upload(client, Fill(template, (sheet, cells) => { Product(sheet, cells); Set(cells[4], ""); }));
+        Assert.All([noUnit.Item2, noQuantity.Item2], message => Assert.StartsWith("One or more rows contain invalid or missing data.", message));
         var duplicate = await Upload(client, Fill(template, (sheet, cells) => { Product(sheet, cells); sheet.Append(new Row(cells.Select(c => c.CloneNode(true))) { RowIndex = 6 }); }));
         Assert.Contains("Duplicate entries", duplicate.Item2);
         var future = await Upload(client, Fill(template, (sheet, cells) => { Product(sheet, cells); Set(cells[0], DateTime.Now.AddMonths(1).ToString("MMMM yyyy")); }));

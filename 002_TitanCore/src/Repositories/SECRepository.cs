@@ -266,10 +266,10 @@ namespace Titan_Core.Repositories
                     return new Tuple<bool, string>(false, "File is empty or null.");
                 }
 
-                // The extension check is case-sensitive; a legacy .xls file passes this check, but
+                // The extension check ignores case; a legacy .xls file passes this check, but
                 // SpreadsheetDocument only opens OpenXML packages, so it fails inside the try and
                 // returns the generic error.
-                if (!file.FileName.EndsWith(".xlsx") && !file.FileName.EndsWith(".xls"))
+                if (!file.FileName.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase) && !file.FileName.EndsWith(".xls", StringComparison.OrdinalIgnoreCase))
                 {
                     return new Tuple<bool, string>(false, "Invalid file format. Please upload an Excel file.");
                 }
@@ -399,12 +399,15 @@ namespace Titan_Core.Repositories
                                 return new Tuple<bool, string>(false, "Invalid month format detected.<br>Please ensure the 'Month' column contains valid dates in <b>'MMMM yyyy'</b> format (e.g., June 2023).");
                             }
 
-                            // A Quantity that is blank or not an integer leaves ProductQuantity at
-                            // its default, so that row passes the negative-quantity check and is
-                            // stored as that default rather than rejected.
+                            // A Quantity that is blank or not an integer is marked -1, so that row
+                            // fails the negative-quantity check instead of being stored as 0.
                             if (int.TryParse(GetCellValueByColumn(workbookPart, cells, columnMapping["Quantity"], row.RowIndex), out int quantity))
                             {
                                 entry.ProductQuantity = quantity;
+                            }
+                            else
+                            {
+                                entry.ProductQuantity = -1;
                             }
 
                             secEntries.Add(entry);
@@ -462,9 +465,10 @@ namespace Titan_Core.Repositories
                                                       "<br>3. Quantity must <b>be greater than or equal to zero</b>.");
             }
 
-            // Rows are saved one by one, each with its own SaveChangesAsync, so an unknown
-            // equipment name part way through returns an error after earlier rows have already
-            // been committed.
+            // Rows are saved one by one, each with its own SaveChangesAsync, inside one
+            // transaction: an unknown equipment name part way through returns an error without
+            // committing, so the earlier rows are rolled back.
+            using var transaction = await _context.Database.BeginTransactionAsync();
             foreach (var entry in importRows)
             {
                 int equipmentId = await _context.EquipmentMaster
@@ -487,6 +491,7 @@ namespace Titan_Core.Repositories
                 }
             }
 
+            await transaction.CommitAsync();
             return new Tuple<bool, string>(true, "SEC data imported successfully.");
         }
 
@@ -529,9 +534,12 @@ namespace Titan_Core.Repositories
 
             if (cell == null)
             {
-                // Fallback: try to find by converting columnLetter to a 0-based index
+                // Fallback: try to find by converting columnLetter to a 0-based index. A cell whose
+                // own reference names another column is not taken: a blank cell left out of the row
+                // XML moves the later cells into its position.
                 int columnIndex = GetColumnIndexFromLetter(columnLetter);
-                if (columnIndex >= 0 && columnIndex < cells.Count)
+                if (columnIndex >= 0 && columnIndex < cells.Count &&
+                    (cells[columnIndex].CellReference?.Value is not { } reference || GetColumnLetter(reference) == columnLetter))
                 {
                     cell = cells[columnIndex];
                 }
