@@ -46,10 +46,10 @@ namespace Titan_Core.Helpers
                 }
 
                 Console.WriteLine("BlobStorageHelper: Blob exists, starting download...");
-                var downloadInfo = await blobClient.DownloadAsync();
+                using var downloadInfo = (await blobClient.DownloadAsync()).Value;
                 var memoryStream = new MemoryStream();
 
-                await downloadInfo.Value.Content.CopyToAsync(memoryStream);
+                await downloadInfo.Content.CopyToAsync(memoryStream);
 
                 memoryStream.Position = 0;
                 Console.WriteLine($"BlobStorageHelper: Download complete, size: {memoryStream.Length} bytes");

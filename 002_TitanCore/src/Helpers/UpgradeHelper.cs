@@ -118,7 +118,7 @@ namespace Titan_Core.Helpers
         /// <returns>Tuple indicating (UpgradeAvailable, IsMandatory)</returns>
         public static async Task<Tuple<bool, bool>> IsUpgradeAvailable()
         {
-            var versionHistoryStream = await BlobStorageHelper.DownloadAsync(VERSION_HISTORY_BLOB_PATH);
+            using var versionHistoryStream = await BlobStorageHelper.DownloadAsync(VERSION_HISTORY_BLOB_PATH);
 
             if (versionHistoryStream == null || versionHistoryStream == Stream.Null || versionHistoryStream.Length == 0)
             {
@@ -158,7 +158,7 @@ namespace Titan_Core.Helpers
         {
             try
             {
-                var versionHistoryStream = await BlobStorageHelper.DownloadAsync(VERSION_HISTORY_BLOB_PATH);
+                using var versionHistoryStream = await BlobStorageHelper.DownloadAsync(VERSION_HISTORY_BLOB_PATH);
 
                 if (versionHistoryStream == null || versionHistoryStream == Stream.Null || versionHistoryStream.Length == 0)
                 {
@@ -184,7 +184,7 @@ namespace Titan_Core.Helpers
 
                 WriteUpgradeLog($"Downloading upgrade package: {upgradeFileName}");
 
-                var downloadStream = await BlobStorageHelper.DownloadAsync(releasePath);
+                using var downloadStream = await BlobStorageHelper.DownloadAsync(releasePath);
 
                 if (downloadStream == null || downloadStream == Stream.Null || downloadStream.Length == 0)
                 {
@@ -240,8 +240,8 @@ namespace Titan_Core.Helpers
                 UseShellExecute = true,
                 CreateNoWindow = true
             };
-            Process process = Process.Start(processInfo);
-            process.WaitForExit(); // Wait for the upgrade process to complete
+            using Process process = Process.Start(processInfo);
+            process?.WaitForExit(); // Wait for the upgrade process to complete
         }
     }
 }
