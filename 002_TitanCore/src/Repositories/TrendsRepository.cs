@@ -203,15 +203,15 @@ namespace Titan_Core.Repositories
         /// </summary>
         private async Task<List<ReportDto>> ExportLiveTrendsData(int equipmentId, DateTime startDate, DateTime endDate, List<string> parameters)
         {
-            // The header row holds four fixed columns and then the parameter names in the order
-            // requested.
+            // The header row holds four fixed columns, then the parameter names in the order
+            // requested, then Status for each row's Live or Buffer marker.
             var headers = new List<string>
             {
                 "Date Time",
                 "Name",
                 "Description",
                 "HWID",
-            }.Concat(parameters).ToList();
+            }.Concat(parameters).Append("Status").ToList();
 
             var data = await _context.EquipmentDataLog
                 .Join(_context.EquipmentMaster, 
@@ -260,8 +260,7 @@ namespace Titan_Core.Repositories
                     row.Add(value == null ? "" : Math.Round(Convert.ToDecimal(value), 2).ToString());
                 }
 
-                // Each data row also ends with a Live or Buffer marker, one cell more than the
-                // header names.
+                // Each data row also ends with a Live or Buffer marker, under the Status header.
                 row.Add(item.Data.IsLiveData ? "Live" : "Buffer");
 
                 frmtDataList.Add(
