@@ -1,6 +1,8 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 
 namespace Titan.Tests;
 
@@ -37,7 +39,14 @@ public class PageTests(TitanApp app)
         var now = DateTime.Now;
         var meter = app.AddMeter("4201", "Titan 313", (now.AddMinutes(-30), 10), (now.AddMinutes(-20), 11), (now.AddMinutes(-10), 12.5));
         var client = app.Client();
-        Assert.Contains("Meter 4201 (4201)", await client.GetStringAsync("/LiveReport"));
+        var page = await client.GetStringAsync("/LiveReport");
+        Assert.Contains("Meter 4201 (4201)", page);
+        // The page's own date limits, run in Node in a zone east of UTC: the latest time allowed is the local now.
+        var limits = Regex.Match(page, @"function setupDateConstraints\(\) \{.*?\n            \}", RegexOptions.Singleline).Value;
+        var node = new ProcessStartInfo("node", ["-e", $"let set; const $ = () => ({{ attr: a => set = a }}), maxDateRangeDays = 90; {limits} setupDateConstraints(); console.log(set.max)"])
+            { RedirectStandardOutput = true, Environment = { ["TZ"] = "Asia/Kolkata" } };
+        var max = DateTime.Parse(Process.Start(node)!.StandardOutput.ReadToEnd());
+        Assert.InRange(DateTime.UtcNow.AddHours(5.5) - max, TimeSpan.Zero, TimeSpan.FromMinutes(2));
 
         (string, object)[] span = [("equipmentId", meter.EquipmentId), ("startDate", now.AddHours(-1).ToString("s")), ("endDate", now.ToString("s"))];
         var html = await (await client.PostAsync("/LiveReport/GetReportData", TitanApp.Form([.. span, ("pageNumber", 2), ("pageSize", 2)]))).Content.ReadAsStringAsync();
@@ -108,7 +117,7 @@ public class PageTests(TitanApp app)
         Assert.Equal(HttpStatusCode.NotFound, missingFile.StatusCode);
         Assert.Equal("", await missingFile.Content.ReadAsStringAsync());
 
-        var failure = await client.GetAsync("/Trends?startDate=not-a-date");
+        var failure = await client.PostAsync("/Version/StartUpgradeProcess", null);
         Assert.Equal(HttpStatusCode.InternalServerError, failure.StatusCode);
         Assert.Contains("An error occurred while processing your request.", await failure.Content.ReadAsStringAsync());
     }

@@ -373,9 +373,9 @@ WriteAttributeValue("", 2714, ViewBag.EndDate, 2714, 16, false);
                 const ninetyDaysAgo = new Date();
                 ninetyDaysAgo.setDate(currentDate.getDate() - maxDateRangeDays);
 
-                // Format dates for datetime-local input
+                // Format dates for datetime-local input, in the browser's local time
                 const formatDate = (date) => {
-                    return date.toISOString().slice(0, 16);
+                    return new Date(date.getTime() - date.getTimezoneOffset() * 60000).toISOString().slice(0, 16);
                 };
                 
                 // Set min/max constraints for both date inputs
