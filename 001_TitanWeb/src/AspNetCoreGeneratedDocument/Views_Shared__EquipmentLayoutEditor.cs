@@ -148,6 +148,7 @@ dynamic
                                 <text x=""120"" y=""340"" font-size=""40"" id=""preview-param4-displayName""></text>
                  ");
             WriteLiteral(@"               <text x=""195"" y=""340"" font-size=""40"">000.0</text>
+                                <text x=""310"" y=""340"" font-size=""35"" id=""preview-param4-unit""></text>
                                 <text x=""120"" y=""400"" font-size=""40"" id=""preview-param5-displayName""></text>
                                 <text x=""195"" y=""400"" font-size=""40"">000.0</text>
                                 <text x=""310"" y=""400"" font-size=""35"" id=""preview-param5-unit""></text>
