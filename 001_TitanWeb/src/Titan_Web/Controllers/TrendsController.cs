@@ -27,14 +27,14 @@ public class TrendsController : Controller
         string? endDate = null, 
         string? parameters = null)
     {
-        // The query values only prefill the page; when they are missing, the window runs from one
-        // day back to one hour ahead.
+        // The query values only prefill the page; when they are missing or cannot be read, the
+        // window runs from one day back to one hour ahead.
         var model = new TrendsViewModel
         {
             EquipmentList = await _equipmentRepository.GetEquipmentDropdown(),
             AvailableParameters = _trendsRepository.GetTrendParameters(),
-            StartDate = startDate != null ? DateTime.Parse(startDate) : DateTime.Now.AddDays(-1),
-            EndDate = endDate != null ? DateTime.Parse(endDate) : DateTime.Now.AddHours(1),
+            StartDate = DateTime.TryParse(startDate, out var start) ? start : DateTime.Now.AddDays(-1),
+            EndDate = DateTime.TryParse(endDate, out var end) ? end : DateTime.Now.AddHours(1),
             TrendMode = trendMode ?? "live",
             SelectedEquipmentId = equipmentId ?? 0,
             SelectedParameters = parameters?.Split(',').ToList() ?? new List<string>()
