@@ -118,13 +118,7 @@ public class SetupTrendsSecTests(TitanApp app)
         void Product(SheetData _, List<Cell> cells) { Set(cells[2], "Steel"); Set(cells[3], "t"); Set(cells[4], "8"); }
         var count = app.Scoped(db => db.SECProductData.Count());
 
-        var unknown = await Upload(client, Fill(template, (sheet, cells) =>
-        {
-            Product(sheet, cells);
-            var other = new Row(cells.Select(c => c.CloneNode(true))) { RowIndex = 6 };
-            Set(other.Elements<Cell>().ElementAt(1), "No such meter");
-            sheet.Append(other);
-        }));
+        var unknown = await Upload(client, Fill(template, (sheet, cells) => { Product(sheet, cells); Set(cells[1], "No such meter"); }));
         Assert.Equal((HttpStatusCode.BadRequest, "Equipment <b>'No such meter'</b> not found or not configured."), unknown);
         // A blank cell left out of the row XML (here Product UOM), and a blank Quantity, are missing data.
         var noUnit = await Upload(client, Fill(template, (sheet, cells) => { Product(sheet, cells); cells[3].Remove(); }));
