@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using Microsoft.EntityFrameworkCore;
 using Titan_Core.Data;
 using Titan_Core.Helpers;
@@ -12,6 +13,8 @@ public class EquipmentDataRepository : IEquipmentDataRepository, IDisposable
     private readonly ApplicationDbContext _context;
     private static DateTime _lastShiftUpdateTimestamp = DateTime.MinValue;
     private static Dictionary<int, Dictionary<DateTime, int>> _cache = new Dictionary<int, Dictionary<DateTime, int>>();
+    // Readings counted so far per daily data row, for the shift's average power factor.
+    private static ConcurrentDictionary<int, int> _readingCounts = new ConcurrentDictionary<int, int>();
     private static bool _monitoringStarted = false;
     private static System.Threading.Timer? _cacheMonitoringTimer;
     private const int CACHE_CHECK_INTERVAL_MINUTES = 1440;
@@ -29,6 +32,7 @@ public class EquipmentDataRepository : IEquipmentDataRepository, IDisposable
         {
             _cache.Clear();
         }
+        _readingCounts.Clear();
         return true;
     }
 
@@ -66,6 +70,7 @@ public class EquipmentDataRepository : IEquipmentDataRepository, IDisposable
                         foreach (var shift in shiftsToRemove)
                         {
                             _cache[equipmentEntry.Key].Remove(shift.Key);
+                            _readingCounts.TryRemove(shift.Value, out _);
                         }
                     }
                 }
@@ -194,6 +199,7 @@ public class EquipmentDataRepository : IEquipmentDataRepository, IDisposable
         await _context.SaveChangesAsync();
         
         AddToCache(equipmentId, shiftStartTime, dailyData.ID);
+        _readingCounts[dailyData.ID] = 1;
         
         return true;
     }
@@ -214,10 +220,12 @@ public class EquipmentDataRepository : IEquipmentDataRepository, IDisposable
 
         dailyData.MaxDemand = Math.Max(dailyData.MaxDemand, data.RecordedMaxDemand);
 
-        // Running mean over the shift's readings; this reading's log row is already saved, so it
-        // is counted.
-        var readings = await _context.EquipmentDataLog.CountAsync(d => d.EquipmentId == dailyData.EquipmentId &&
-            d.DeviceDate >= dailyData.Date && d.DeviceDate <= dailyData.Date.AddHours(24));
+        // Running mean over the shift's readings. A row not counted here yet (after a restart or
+        // a shift change) is counted once from the data log, where this reading is already saved.
+        var readings = _readingCounts.TryGetValue(dailyDataId, out var counted) ? counted + 1 :
+            await _context.EquipmentDataLog.CountAsync(d => d.EquipmentId == dailyData.EquipmentId &&
+                d.DeviceDate >= dailyData.Date && d.DeviceDate <= dailyData.Date.AddHours(24));
+        _readingCounts[dailyDataId] = readings;
         dailyData.AveragePowerFactor += (data.PF_PFsystem - dailyData.AveragePowerFactor) / Math.Max(readings, 2);
 
         _context.Entry(dailyData).State = EntityState.Modified;
