@@ -25,7 +25,7 @@ namespace Titan_Core.Interfaces
         /// <summary>
         /// Get current status and connection information using MQTTnet API
         /// </summary>
-        public BrokerStatistics GetStatistics();
+        BrokerStatistics GetStatistics();
 
         /// <summary>
         /// Get the current listening port

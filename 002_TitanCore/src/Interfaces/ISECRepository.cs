@@ -1,4 +1,3 @@
-using DocumentFormat.OpenXml.EMMA;
 using Microsoft.AspNetCore.Http;
 using Titan_Core.Helpers;
 using Titan_Core.Models;

@@ -109,12 +109,10 @@ public class EquipmentDataRepository : IEquipmentDataRepository, IDisposable
 
     private async Task<int> GetDailyDataEntryID(int equipmentId, DateTime date)
     {
-        var dailyData = await _context.EquipmentDailyData
+        return await _context.EquipmentDailyData
             .Where(d => d.EquipmentId == equipmentId && d.Date == date)
             .Select(d => d.ID)
             .FirstOrDefaultAsync();
-
-        return dailyData;
     }
 
     private static DateTime GetShiftStartTime(DateTime deviceDate, int shiftStartMinutesOffset)

@@ -20,24 +20,24 @@ namespace Titan_Core.Repositories
         {
             // Only equipment that already has a row in EquipmentUpdatedData can log readings; no
             // row is created here.
-            var equipment = await GetEquipmentLastUpdateDataById(_equipment.EquipmentId);
-            if (equipment == null)
+            var lastUpdateData = await GetEquipmentLastUpdateDataById(_equipment.EquipmentId);
+            if (lastUpdateData == null)
             {
-                var response = new ResponseStatusDto
+                return new ResponseStatusDto
                 {
                     ResponseStatus = false,
                     Message = "Equipment not found."
-                }; return response;
+                };
             }
-            equipment.UpdatedData = data;
+            lastUpdateData.UpdatedData = data;
             // Keeps the newest device time seen, so a reading that arrives late never moves
             // LastUpdateTime backwards, though UpdatedData still takes this payload.
-            equipment.LastUpdateTime = deviceDate > equipment.LastUpdateTime ? deviceDate : equipment.LastUpdateTime;
+            lastUpdateData.LastUpdateTime = deviceDate > lastUpdateData.LastUpdateTime ? deviceDate : lastUpdateData.LastUpdateTime;
             // EntryDate is server local time, and DeviceDate comes from the device, so the two can
             // differ in clock and zone.
-            equipment.EntryDate = DateTime.Now;
+            lastUpdateData.EntryDate = DateTime.Now;
 
-            _context.Entry(equipment).State = EntityState.Modified;
+            _context.Entry(lastUpdateData).State = EntityState.Modified;
             // The latest-data row is saved before the history row, so if the second save fails the
             // latest data is updated but the reading has no history entry.
             await _context.SaveChangesAsync();
@@ -125,10 +125,10 @@ namespace Titan_Core.Repositories
                 // Return false if there are still more logs to delete
                 return new Tuple<bool, int>(false, rowsAffected);
             }
-            catch (Exception _ex)
+            catch (Exception ex)
             {
                 // Only the exception message is written; the exception is not rethrown.
-                Console.WriteLine($"Error occurred while deleting logs: {_ex.Message}");
+                Console.WriteLine($"Error occurred while deleting logs: {ex.Message}");
 
                 // Reports the batch as failed, (false, 0), which ends the purge, after writing the
                 // message to the console.
@@ -179,9 +179,9 @@ namespace Titan_Core.Repositories
                 // Return false if there are still more logs to delete
                 return new Tuple<bool, int>(false, rowsAffected);
             }
-            catch (Exception _ex)
+            catch (Exception ex)
             {
-                Console.WriteLine($"Error occurred while deleting logs: {_ex.Message}");
+                Console.WriteLine($"Error occurred while deleting logs: {ex.Message}");
 
                 return new Tuple<bool, int>(false, 0);
             }

@@ -350,7 +350,7 @@ namespace Titan_Core.Repositories
 
         public async Task<List<EquipmentDto>> GetAutoDiscoveredEquipments()
         {
-            var _settings = UtilitySettingHelper.GetUtilitySettings();
+            var settings = UtilitySettingHelper.GetUtilitySettings();
 
             // Scans the network before any database reads. Devices found here have their SKU
             // refreshed first, so the rows read afterwards are current.
@@ -358,7 +358,7 @@ namespace Titan_Core.Repositories
             await UpdateDiscoveredEquipmentSKU(availableDevicesInNetwork); // Update SKU for discovered devices if needed
 
             // Get all equipment that are not configured yet and not connected
-            var dataRecievingDevices = await _context.EquipmentMaster
+            var dataReceivingDevices = await _context.EquipmentMaster
                 .Where(x => x.IsConfigured == false && x.Status != EquipmentStatus.EquipmentConnected)
                 .Select(x => new EquipmentDto
                 {
@@ -373,27 +373,26 @@ namespace Titan_Core.Repositories
             var discoveredDevices = new List<EquipmentDto>();
             foreach (var device in availableDevicesInNetwork)
             {
-                var isExisting = await GetEquipmentByHWIDAsync(device.DeviceId);
-                if (isExisting != null)
+                var existingEquipment = await GetEquipmentByHWIDAsync(device.DeviceId);
+                if (existingEquipment != null)
                 {
                     // check server ip and port and subscribe topic mismatch or device is not configured yet but stored in DB
-                    var titanConfig = await TitanDiscoveryHelper.GetCurrentTitanConfiguration(device.DeviceId, device.IpAddress, device.MacAddress);
-                    var (currentServerIp, currentPort, currentTopic) = titanConfig;
+                    var (currentServerIp, currentPort, currentTopic) = await TitanDiscoveryHelper.GetCurrentTitanConfiguration(device.DeviceId, device.IpAddress, device.MacAddress);
                     // A known device whose broker address, port or subscribe topic differs from
                     // this server's is flagged as a mismatch and saved, even if it was connected
                     // before. 1883 is the port checked here and written when pairing.
-                    if (currentServerIp != serverStaticIp || currentPort != "1883" || currentTopic != _settings.MQTT_SUBSCRIBE_TOPIC)
+                    if (currentServerIp != serverStaticIp || currentPort != "1883" || currentTopic != settings.MQTT_SUBSCRIBE_TOPIC)
                     {
-                        isExisting.Status = EquipmentStatus.EquipmentConfigMismatch;
-                        _context.Entry(isExisting).State = EntityState.Modified;
+                        existingEquipment.Status = EquipmentStatus.EquipmentConfigMismatch;
+                        _context.Entry(existingEquipment).State = EntityState.Modified;
                         await _context.SaveChangesAsync();
 
                         discoveredDevices.Add(new EquipmentDto
                         {
-                            EquipmentId = isExisting.EquipmentId,
-                            HWID = isExisting.HWID,
-                            Name = isExisting.Name,
-                            Description = isExisting.Description,
+                            EquipmentId = existingEquipment.EquipmentId,
+                            HWID = existingEquipment.HWID,
+                            Name = existingEquipment.Name,
+                            Description = existingEquipment.Description,
                             DeviceIPAddress = device.IpAddress,
                             DeviceMacAddress = device.MacAddress,
                             Status = EquipmentStatus.EquipmentConfigMismatch
@@ -402,31 +401,31 @@ namespace Titan_Core.Repositories
 
                     }
 
-                    if (!isExisting.IsConfigured)
+                    if (!existingEquipment.IsConfigured)
                     {
                         discoveredDevices.Add(new EquipmentDto
                         {
-                            EquipmentId = isExisting.EquipmentId,
-                            HWID = isExisting.HWID,
-                            Name = isExisting.Name,
-                            Description = isExisting.Description,
+                            EquipmentId = existingEquipment.EquipmentId,
+                            HWID = existingEquipment.HWID,
+                            Name = existingEquipment.Name,
+                            Description = existingEquipment.Description,
                             DeviceIPAddress = device.IpAddress,
                             DeviceMacAddress = device.MacAddress,
-                            Status = isExisting.Status
+                            Status = existingEquipment.Status
                         });
                         continue;
                     }
-                    else if (isExisting.Status != EquipmentStatus.EquipmentConnected)
+                    else if (existingEquipment.Status != EquipmentStatus.EquipmentConnected)
                     {
                         discoveredDevices.Add(new EquipmentDto
                         {
-                            EquipmentId = isExisting.EquipmentId,
-                            HWID = isExisting.HWID,
-                            Name = isExisting.Name,
-                            Description = isExisting.Description,
+                            EquipmentId = existingEquipment.EquipmentId,
+                            HWID = existingEquipment.HWID,
+                            Name = existingEquipment.Name,
+                            Description = existingEquipment.Description,
                             DeviceIPAddress = device.IpAddress,
                             DeviceMacAddress = device.MacAddress,
-                            Status = isExisting.Status
+                            Status = existingEquipment.Status
                         });
                         continue;
                     }
@@ -455,8 +454,8 @@ namespace Titan_Core.Repositories
 
             // Adds back devices stored as unconfigured and not connected that did not answer the
             // scan. The HWID filter keeps a device from being listed twice when it answered.
-            dataRecievingDevices = dataRecievingDevices.Where(x => !discoveredDevices.Any(d => d.HWID == x.HWID)).ToList();
-            discoveredDevices.AddRange(dataRecievingDevices);
+            dataReceivingDevices = dataReceivingDevices.Where(x => !discoveredDevices.Any(d => d.HWID == x.HWID)).ToList();
+            discoveredDevices.AddRange(dataReceivingDevices);
             return discoveredDevices;
         }
 
@@ -474,9 +473,9 @@ namespace Titan_Core.Repositories
             var macAddress = device.DeviceMacAddress;
 
             var serverStaticIp = NetworkHelper.GetStaticIPv4Address();
-            var _settings = new UtilitySettings();
+            var settings = new UtilitySettings();
 
-            var cmdString = GetTitanSetConfigCmd(hwid, serverStaticIp, _settings.MQTT_BROKER_PORT, _settings.MQTT_SUBSCRIBE_TOPIC);
+            var cmdString = GetTitanSetConfigCmd(hwid, serverStaticIp, settings.MQTT_BROKER_PORT, settings.MQTT_SUBSCRIBE_TOPIC);
             // The SKU is queried before the configuration command is sent. The SKU query falls
             // back to "Titan" when there is no usable reply.
             var skuDescription = await GetEquipmentSKUDescriptionByCMD(hwid, ipAddress, macAddress);
@@ -487,9 +486,9 @@ namespace Titan_Core.Repositories
             }
             else if (responseString.Contains(hwid + ",MQTT,OK"))
             {
-                var isExisting = await GetEquipmentByHWIDAsync(hwid);
+                var existingEquipment = await GetEquipmentByHWIDAsync(hwid);
                 var isSuccess = false;
-                if (isExisting == null)
+                if (existingEquipment == null)
                 {
                     var equipment = new EquipmentDto
                     {
@@ -498,7 +497,7 @@ namespace Titan_Core.Repositories
                         IsConfigured = false,
                         Status = EquipmentStatus.EquipmentConfigCMDSent,
                         ConfiguredIpAddress = serverStaticIp,
-                        ConfiguredPort = "1883",
+                        ConfiguredPort = settings.MQTT_BROKER_PORT.ToString(),
                         LastConfigUpdateDate = DateTime.Now
                     };
                     // A new device is stored as not configured, with status ConfigCMDSent. It
@@ -507,16 +506,16 @@ namespace Titan_Core.Repositories
                 }
                 else
                 {
-                    if (isExisting.DeviceSKU == "Titan" || string.IsNullOrEmpty(isExisting.DeviceSKU))
+                    if (existingEquipment.DeviceSKU == "Titan" || string.IsNullOrEmpty(existingEquipment.DeviceSKU))
                     {
-                        isExisting.DeviceSKU = skuDescription;
+                        existingEquipment.DeviceSKU = skuDescription;
                     }
 
-                    isExisting.Status = EquipmentStatus.EquipmentConfigCMDSent;
-                    isExisting.ConfiguredIpAddress = serverStaticIp;
-                    isExisting.ConfiguredPort = "1883";
-                    isExisting.LastConfigUpdateDate = DateTime.Now;
-                    _context.Entry(isExisting).State = EntityState.Modified;
+                    existingEquipment.Status = EquipmentStatus.EquipmentConfigCMDSent;
+                    existingEquipment.ConfiguredIpAddress = serverStaticIp;
+                    existingEquipment.ConfiguredPort = settings.MQTT_BROKER_PORT.ToString();
+                    existingEquipment.LastConfigUpdateDate = DateTime.Now;
+                    _context.Entry(existingEquipment).State = EntityState.Modified;
                     isSuccess = await _context.SaveChangesAsync() > 0;
                 }
 
@@ -644,7 +643,7 @@ namespace Titan_Core.Repositories
             }
             // Saves only when at least one SKU changed. Returns true only if rows were actually
             // written.
-            return updateCount > 0 && await _context.SaveChangesAsync() > 0 ? true : false;
+            return updateCount > 0 && await _context.SaveChangesAsync() > 0;
         }
 
         private static async Task<string> GetEquipmentSKUDescriptionByCMD(string hwid, string ipAddress, string macAddress)

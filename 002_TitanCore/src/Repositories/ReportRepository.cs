@@ -49,15 +49,15 @@ namespace Titan_Core.Repositories
             }
             // These EnergyMeterModel members are left out of the numeric column list. The date,
             // time and equipment identity are already shown in the leading columns.
-            List<string> headers = ["DateStamp", "TimeStamp", "EquipmentId", "WiFi_RSSI"];
+            List<string> excludedProperties = ["DateStamp", "TimeStamp", "EquipmentId", "WiFi_RSSI"];
             // The order of this list fixes the column order. Each row below looks up values by
             // these same names, so the header and the cells stay aligned.
-            List<string> numericHeaders = ModelHelper.GetModelNumericProperties<EnergyMeterModel>(headers);
-            List<string> sortedData = new List<string> { "Date Time", "Name", "Description", "HWID" }.Concat(numericHeaders).ToList();
-            sortedData.Add("Status");
+            List<string> numericHeaders = ModelHelper.GetModelNumericProperties<EnergyMeterModel>(excludedProperties);
+            List<string> columnHeaders = new List<string> { "Date Time", "Name", "Description", "HWID" }.Concat(numericHeaders).ToList();
+            columnHeaders.Add("Status");
             List<ReportDto> reportData = new List<ReportDto>
             {
-                new ReportDto(sortedData)
+                new ReportDto(columnHeaders)
             };
             foreach (HistoryDataDto item in data)
             {

@@ -434,8 +434,6 @@ namespace Titan_Core.Repositories
                 return new Tuple<bool, string>(false, "One or more rows contain <b>future months</b>. Please ensure all Month and Year values are not in the future.");
             }
 
-            var utilitySettings = UtilitySettingHelper.GetUtilitySettings();
-
             // Duplicates are matched on equipment name, year and month exactly as typed, so names
             // differing only in case or spacing are not caught here, and two rows may still
             // resolve to the same machine.
@@ -448,16 +446,13 @@ namespace Titan_Core.Repositories
             {
                 var firstDup = duplicateGroup.First();
 
-                // Common validation failed
-                bool isValid = false;
-
-                return new Tuple<bool, string>(isValid, $"Duplicate entries found for Equipment <b>'{WebUtility.HtmlEncode(firstDup.EquipmentName)}'</b> for <b>{new DateTime(firstDup.Year, firstDup.Month, 1):MMMM yyyy}</b>.");
+                return new Tuple<bool, string>(false, $"Duplicate entries found for Equipment <b>'{WebUtility.HtmlEncode(firstDup.EquipmentName)}'</b> for <b>{new DateTime(firstDup.Year, firstDup.Month, 1):MMMM yyyy}</b>.");
             }
 
             // All rows are checked before any is saved, so a bad row anywhere stops the import
             // with nothing written.
             if (importRows.Where(r => string.IsNullOrWhiteSpace(r.EquipmentName) || string.IsNullOrWhiteSpace(r.ProductName) ||
-                                      string.IsNullOrWhiteSpace(r.ProductUOM) || r.ProductQuantity < 0).ToList().Any())
+                                      string.IsNullOrWhiteSpace(r.ProductUOM) || r.ProductQuantity < 0).Any())
             {
                 return new Tuple<bool, string>(false, "One or more rows contain invalid or missing data.<br>Please check if :" +
                                                       "<br>1. Month is Valid (format - <b>\"MMMM yyyy\"</b> eg- June 2023)" +

@@ -612,7 +612,6 @@ public static class TitanDiscoveryHelper
             else
             {
                 discoveredDevices.Add(titanDevice);
-                titanDevice = null;
             }
         }
 
@@ -726,12 +725,12 @@ public static class TitanDiscoveryHelper
             foreach (var ni in networkInterfaces)
             {
                 var ipProperties = ni.GetIPProperties();
-                var gateway = ipProperties.UnicastAddresses
+                var ipv4Address = ipProperties.UnicastAddresses
                     .FirstOrDefault(ip => ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
 
-                if (gateway != null)
+                if (ipv4Address != null)
                 {
-                    Console.WriteLine($"  • {ni.Name}: {gateway.Address}");
+                    Console.WriteLine($"  • {ni.Name}: {ipv4Address.Address}");
                 }
             }
 

@@ -48,7 +48,7 @@ namespace Titan_Core.Repositories
 
         public List<ParameterDropdownDto> GetTrendParameters()
         {
-            List<string> exclusions = new()
+            List<string> liveExclusions = new()
             {
                 "DateStamp",
                 "TimeStamp",
@@ -58,9 +58,9 @@ namespace Titan_Core.Repositories
 
             // Live parameters are the numeric properties of EnergyMeterModel, minus timestamps,
             // the equipment key and signal strength, which make no sense to chart.
-            var liveParameters = ModelHelper.GetModelNumericProperties<EnergyMeterModel>(exclusions);
+            var liveParameters = ModelHelper.GetModelNumericProperties<EnergyMeterModel>(liveExclusions);
 
-            List<string> exclusions1 = new()
+            List<string> dailyExclusions = new()
             {
                 "ID",
                 "EquipmentId",
@@ -72,10 +72,10 @@ namespace Titan_Core.Repositories
 
             // Daily parameters come from EquipmentDailyData; the min and max meter readings are
             // left out and only the other numeric fields are offered.
-            var dailyParameters = ModelHelper.GetModelNumericProperties<EquipmentDailyData>(exclusions1);
+            var dailyParameters = ModelHelper.GetModelNumericProperties<EquipmentDailyData>(dailyExclusions);
 
-            var liveDto = new List<ParameterDropdownDto>();
-            liveDto.AddRange(liveParameters.Select(p => new ParameterDropdownDto
+            var trendParameters = new List<ParameterDropdownDto>();
+            trendParameters.AddRange(liveParameters.Select(p => new ParameterDropdownDto
             {
                 ParameterId = p,
                 DisplayName = p,
@@ -83,14 +83,14 @@ namespace Titan_Core.Repositories
             }));
             // Both modes go into one list, told apart by Mode, so a name found in both models
             // appears twice with different modes.
-            liveDto.AddRange(dailyParameters.Select(p => new ParameterDropdownDto
+            trendParameters.AddRange(dailyParameters.Select(p => new ParameterDropdownDto
             {
                 ParameterId = p,
                 DisplayName = p,
                 Mode = "daily"
             }));
 
-            return liveDto;
+            return trendParameters;
         }
 
         private async Task<List<TimeSeriesData>> GetLiveParameterData(
@@ -232,11 +232,11 @@ namespace Titan_Core.Repositories
                 ))
                 .ToListAsync();
 
-            var frmtDataList = new List<ReportDto>();
+            var formattedData = new List<ReportDto>();
 
             // The header must be the first ReportDto so that readers of the table treat row zero
             // as column names.
-            frmtDataList.Add(
+            formattedData.Add(
                 new(headers)
             );
 
@@ -254,7 +254,7 @@ namespace Titan_Core.Repositories
                 {
                     // Unlike the charts, a missing property or null value gives an empty cell
                     // instead of 0.
-                    object? value = item.Data?.GetType().GetProperty(param)?.GetValue(item.Data) ?? null;
+                    object? value = item.Data?.GetType().GetProperty(param)?.GetValue(item.Data);
                     // Decimal rounding keeps two places, and ToString uses the current culture, so
                     // the decimal separator can vary by server locale.
                     row.Add(value == null ? "" : Math.Round(Convert.ToDecimal(value), 2).ToString());
@@ -263,12 +263,12 @@ namespace Titan_Core.Repositories
                 // Each data row also ends with a Live or Buffer marker, under the Status header.
                 row.Add(item.Data.IsLiveData ? "Live" : "Buffer");
 
-                frmtDataList.Add(
+                formattedData.Add(
                     new(row)
                 );
             }
 
-            return frmtDataList;
+            return formattedData;
         }
 
         private async Task<List<ReportDto>> ExportDailyTrendsData(int equipmentId, DateTime startDate, DateTime endDate, List<string> parameters)
@@ -301,9 +301,9 @@ namespace Titan_Core.Repositories
                 })
                 .ToListAsync();
 
-            var frmtDataList = new List<ReportDto>();
+            var formattedData = new List<ReportDto>();
 
-            frmtDataList.Add(
+            formattedData.Add(
                 new(headers)
             );
 
@@ -320,16 +320,16 @@ namespace Titan_Core.Repositories
                 {
                     // Unknown parameter names or null values become empty cells, keeping every row
                     // as wide as the header.
-                    object? value = item.data?.GetType()?.GetProperty(param)?.GetValue(item.data) ?? null;
+                    object? value = item.data?.GetType()?.GetProperty(param)?.GetValue(item.data);
                     row.Add(value == null ? "" : Math.Round(Convert.ToDecimal(value), 2).ToString());
                 }
 
-                frmtDataList.Add(
+                formattedData.Add(
                     new(row)
                 );
             }
 
-            return frmtDataList;
+            return formattedData;
         }
 
     }

@@ -52,14 +52,14 @@ namespace Titan_Core.Services {
                 using var scope = _serviceProvider.CreateScope();
                 var logRepository = scope.ServiceProvider.GetRequiredService<IEquipmentLogRepository>();
                 var dataRetentionDays = Helpers.UtilitySettingHelper.GetDataRetentionDays();
-                var _errorRetentionDays = 5; // delete error logs after 5 days
+                var errorRetentionDays = 5; // delete error logs after 5 days
 
                 // Get configurable retention period
                 var dataLogsResult = await logRepository.DeleteOldDataLogs(dataRetentionDays);
                 _logger.LogInformation("Log cleanup completed: {Message}", dataLogsResult.Message);
 
                 // Get error log retention period (hardcoded to 5 days)
-                var errorLogsResult = await logRepository.DeleteOldErrorLogs(_errorRetentionDays);
+                var errorLogsResult = await logRepository.DeleteOldErrorLogs(errorRetentionDays);
                 _logger.LogInformation("Error log cleanup completed: {Message}", errorLogsResult.Message);
 
             }

@@ -19,7 +19,7 @@ namespace Titan_Core.Services {
                 await Task.Delay(TimeSpan.FromSeconds(2), stoppingToken);
 
                 // Get MQTT settings directly for faster startup
-                var settings = new Models.Property.UtilitySettings();
+                var settings = new UtilitySettings();
                 var brokerAddress = "localhost";
                 var brokerPort = settings.MQTT_BROKER_PORT != 0 ? settings.MQTT_BROKER_PORT : 1883;
                 var topics = string.IsNullOrEmpty(settings.MQTT_SUBSCRIBE_TOPIC)

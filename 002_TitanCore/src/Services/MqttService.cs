@@ -235,9 +235,9 @@ public class MqttService : IMqttService, IDisposable
                             EquipmentId = _cacheConnectedDevices.ContainsKey(meterData.HWID) ? _cacheConnectedDevices[meterData.HWID] : 0,
                             HWID = meterData.HWID,
                             IsConfigured = false,
-                            Status = Models.Enums.EquipmentStatus.EquipmentDataReceiving,
+                            Status = EquipmentStatus.EquipmentDataReceiving,
                             ConfiguredIpAddress = NetworkHelper.GetStaticIPv4Address(),
-                            ConfiguredPort = "1883",
+                            ConfiguredPort = utilitySettings.MQTT_BROKER_PORT.ToString(),
                             LastConfigUpdateDate = DateTime.Now
                         };
 
@@ -249,8 +249,8 @@ public class MqttService : IMqttService, IDisposable
                             if (equipment.EquipmentId == 0)
                             {
                                 equipment.DeviceSKU = TitanSKUVersion.GetSKUDescription(meterData.Device_SKU);
-                                var eqipmentMaster = await equipmentRepository.AddUpdateEquipment(equipment);
-                                equipment.EquipmentId = eqipmentMaster.EquipmentId;                                
+                                var equipmentMaster = await equipmentRepository.AddUpdateEquipment(equipment);
+                                equipment.EquipmentId = equipmentMaster.EquipmentId;                                
                             }
                             // Cached only after the id is resolved, so later messages from this
                             // device skip both lookups.
