@@ -47,8 +47,8 @@ namespace Titan_Web.Controllers
         /// </summary>
         public async Task<IActionResult> ConfiguredDevices(string searchPagination, int pageNumber = 1, int pageSize = 10)
         {
-            var PagedEquipments = await _equipmentRepository.GetConfiguredEquipments(searchPagination,pageNumber,pageSize);
-            return PartialView("_ConfiguredDevices", PagedEquipments);
+            var pagedEquipments = await _equipmentRepository.GetConfiguredEquipments(searchPagination,pageNumber,pageSize);
+            return PartialView("_ConfiguredDevices", pagedEquipments);
         }
 
         [HttpPost]
@@ -98,12 +98,12 @@ namespace Titan_Web.Controllers
         [HttpPost]
         public async Task<IActionResult> ConnectMeter([FromBody] EquipmentDto device)
         {
-            var isConnected = await _equipmentRepository.ConnectEquipment(device);
+            var connectResult = await _equipmentRepository.ConnectEquipment(device);
             // ConnectEquipment returns a success flag in Item1 and the failure text in Item2,
             // which is passed to the client unchanged.
-            if (!isConnected.Item1)
+            if (!connectResult.Item1)
             {
-                return Ok(new { success = false, message = isConnected.Item2 });
+                return Ok(new { success = false, message = connectResult.Item2 });
             }
             return Ok(new { success = true, message = "Meter connected successfully" });
         }

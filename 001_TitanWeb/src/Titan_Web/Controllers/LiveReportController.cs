@@ -85,14 +85,14 @@ public class LiveReportController : Controller
             }
 
             // Generate Excel file
-            var excelBytes = ExcelHelper.CreateExcelReport(data,
-                                                           "Live Report",
-                                                           Titan_Core.Models.Enums.ReportType.Live);
+            var excelFile = ExcelHelper.CreateExcelReport(data,
+                                                          "Live Report",
+                                                          ReportType.Live);
 
             // The file name carries the server's local time, with hyphens in place of colons so it
             // stays a valid file name.
             return File(
-                excelBytes,
+                excelFile,
                 "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet",
                 $"Live_Report_{DateTime.Now:yyyy-MM-dd HH-mm-ss}.xlsx"
             );

@@ -89,12 +89,12 @@ public class MonthlyReportController : Controller
             }
 
             // Generate Excel file
-            var excelBytes = ExcelHelper.CreateExcelReport(data,
-                                                           "Monthly Report", 
-                                                           Titan_Core.Models.Enums.ReportType.Monthly);
+            var excelFile = ExcelHelper.CreateExcelReport(data,
+                                                          "Monthly Report", 
+                                                          Titan_Core.Models.Enums.ReportType.Monthly);
 
             return File(
-                excelBytes,
+                excelFile,
                 "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet",
                 $"Monthly_Report_{DateTime.Now:yyyy-MM-dd HH-mm-ss}.xlsx"
             );

@@ -291,8 +291,8 @@ namespace Titan_Web.Controllers
                 {
                     success = result,
                     message = result ? "Shift time settings updated successfully" : "Error updating shift time settings",
-                    startHour = startHour,
-                    startMinute = startMinute,
+                    startHour,
+                    startMinute,
                     totalOffsetMinutes = totalMinutes
                 });
             }
@@ -358,10 +358,9 @@ namespace Titan_Web.Controllers
         [HttpGet]
         public IActionResult HasStaticIPAddress()
         {
-            var hasStaticIP = NetworkHelper.HasStaticIPv4Address();
             return Ok(new
             {
-                hasStaticIP = hasStaticIP
+                hasStaticIP = NetworkHelper.HasStaticIPv4Address()
             });
         }
 
