@@ -40,7 +40,7 @@ public sealed class TitanApp : IDisposable
         StartStandIn("Apollo", "--urls", $"http://127.0.0.1:{apolloPort}");
         Environment.SetEnvironmentVariable("APOLLO_API_ENDPOINT", $"http://127.0.0.1:{apolloPort}");
 
-        Environment.SetEnvironmentVariable("ASPNETCORE_TEST_CONTENTROOT_TITAN_WEB", Path.Combine(RepoRoot, "001_TitanWeb", "src"));
+        Environment.SetEnvironmentVariable("ASPNETCORE_TEST_CONTENTROOT_TITAN_WEB", Path.Combine(RepoRoot, "Titan_Web"));
         Factory = new WebApplicationFactory<Program>();
         // The program's MQTT client connects and subscribes two seconds after the start.
         var mqtt = Factory.Services.GetRequiredService<Titan_Core.Interfaces.IMqttService>();
