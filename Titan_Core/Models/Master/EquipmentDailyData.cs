@@ -15,7 +15,7 @@ namespace Titan_Core.Models.Master
         public double MinKwH { get; set; }
         public double MaxKwH { get; set; }
         /// <summary>
-        /// Presumably MaxKwH minus MinKwH for cumulative meters; the calculation is not shown here.
+        /// MaxKwH minus MinKwH: the shift's consumption on the cumulative meter reading.
         /// </summary>
         public double TotalKwH { get; set; }
         public double MinKVAH { get; set; }

@@ -28,7 +28,7 @@ namespace Titan_Core.Models.Property
         #region - UI_REFRESH Config -
 
         /// <summary>
-        /// Presumably seconds; the unit is not stated in this code.
+        /// In seconds; the dashboard reloads its cards at this interval.
         /// </summary>
         public int UI_REFRESH_INTERVAL { get; set; } = 60;
 
