@@ -258,10 +258,10 @@ public class MqttService : IMqttService, IDisposable
                         }
 
                         //Add Payload Data
-                        var equipmentLogRepositry = scope2.ServiceProvider.GetRequiredService<IEquipmentLogRepository>();
+                        var logRepository = scope2.ServiceProvider.GetRequiredService<IEquipmentLogRepository>();
                         // Requires a real EquipmentId, which is why registration has to finish
                         // before this call.
-                        await equipmentLogRepositry.AddEquipmentDataLog(equipment, meterData.DeviceDate, payload_string);
+                        await logRepository.AddEquipmentDataLog(equipment, meterData.DeviceDate, payload_string);
 
                         //Calculate And Add - EquipmentDailyData
                         var equipmentDataRepository = scope2.ServiceProvider.GetRequiredService<IEquipmentDataRepository>();
